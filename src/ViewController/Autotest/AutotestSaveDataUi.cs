@@ -1,0 +1,27 @@
+using System.Windows.Forms;
+using Resco.UIElements;
+using Sigma.Model.Data;
+using Sigma.Model.Utilities;
+using Sigma.Model.Localization;
+using Sigma.Model.ObserverPattern;
+
+namespace Sigma.View
+{
+    public class AutotestSaveDataUi
+    {
+		public SaveFromE Origin;
+
+		public UIButton UiButtonSave;
+		public UILabel UiCurrentLabel;
+		public UILabel UiLabelLimit;
+
+		public UIPanel UiPanelHeader;
+		public OptionLabel UiOptionNextLabel;
+		public UIImage UiImagePassFail;
+
+		public static AutotestSaveDataUi GetContainer()
+		{ 
+			return new AutotestSaveDataUi();
+		}
+	}
+}

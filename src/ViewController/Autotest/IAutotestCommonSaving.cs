@@ -1,0 +1,23 @@
+using System.Windows.Forms;
+using Sigma.Model.Data;
+using Sigma.Model.Interfaces;
+
+namespace Sigma.View
+{
+	public interface IAutotestCommonSaving : IViewAutoTestButton, AutotestEventFinishNotification, IViewAutotestUpdateHeaders
+	{
+		void Subscribe(AutotestSaveDataUi uiData);
+
+		void SetParentForm(Control c);
+
+		void SetupBeforeShow(SaveFromE origin);
+
+		void PerformSaveResult();
+
+		void UpdateCurrentlabelandheader();
+
+		void SetSaveButton(bool enabled);
+
+		void Initialize();
+	}
+}
