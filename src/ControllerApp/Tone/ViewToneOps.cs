@@ -1,5 +1,4 @@
 using Sigma.Model;
-using Xport.APIs.TrueformOst1.Commands;
 
 namespace Sigma.View
 {

@@ -1,7 +1,5 @@
 using System.Windows.Forms;
-using Resco.Controls.SmartGrid;
 using Sigma.Model.Data;
-using Resco.Controls.OutlookControls;
 
 namespace Sigma.View
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Resco.Forms;
 using System.Windows.Forms;
 using System.Threading;
 
@@ -11,15 +10,9 @@ using Sigma.View;
 using Sigma.Model.Interfaces;
 using Sigma.Model.ViewMind;
 using Sigma.Model.Data;
-using Sigma.Controller.BluetoothAdapter;
 using Sigma.Model.Utilities;
-using Sigma.Controller.PrintManagement;
-using Sigma.View.MainMenu;
 using Sigma.Model.Labeling;
-using Sigma.Controller.ViewController;
-using Sigma.Controller.ViewController.AutoLogin;
 using Sigma.Model.Driver;
-using Sigma.Controller.ViewController.FxIP;
 using Sigma.Model.Mediator;
 using Sigma.Model.Unmanaged;
 using Sigma.Model.FiberWare;
@@ -1639,6 +1632,7 @@ namespace Sigma.Controller
         private ABaseControllerOps mIControllerOps;
         private Boolean mEvtflag_callsetDisabled = true;
         private const int AUTOTEST_TIMEOUT = 24;
+        private int mAutotestTicks;
 
         public AbstractGenericActionController()
         {
@@ -2108,6 +2102,81 @@ namespace Sigma.Controller
                 ModelMediatorFacade.DalrovoFacade.Common.StopEventThread();
                 ModelMediatorFacade.DalrovoFacade.Common.ExitTest();
                 mIViewMasterView.Exit();
+            }
+        }
+
+        public void ControllerOps_ActOnEvent(DalrovoEventId id)
+        {
+            String name = id.ToString();
+            if (name.StartsWith("SETREF_"))
+            {
+                this.AutoTestOps.setReferenceCompleted((SetReferenceCompletedE)Enum.Parse(typeof(SetReferenceCompletedE), name.Substring(7)));
+                return;
+            }
+            switch (id)
+            {
+                case DalrovoEventId.TEST_COMPLETE:
+                    this.mAutotestTicks = 0;
+                    this.AutoTestOps.AutoTest_CompletedActOnEvent();
+                    break;
+                case DalrovoEventId.AUTOTEST_STARTED:
+                    this.AutoTestOps.ActOnAutotestStartedEvent();
+                    break;
+                case DalrovoEventId.AUTOTEST_CANCELLED:
+                    this.discardTestResult();
+                    break;
+                case DalrovoEventId.AUTOTEST_ERROR:
+                    this.abortCurrentAutoTestDueToError();
+                    this.SigmaMessageBox.CloseAsync(CLOSE_ASYNC_DELAY);
+                    break;
+                case DalrovoEventId.RQuickTestFiberAdapterSerialMismatch:
+                    this.abortCurrentAutoTestDueToErrorWithoutStop();
+                    break;
+                case DalrovoEventId.SET_IP_REFERENCE:
+                    this.goHomeAndCompleteSetReference();
+                    break;
+                case DalrovoEventId.SIGMA_MESSAGE_RECEIVED:
+                    this.prvProcessReceivedSigmaMessage();
+                    break;
+                case DalrovoEventId.FAR_END_CONNECTED:
+                    if (this.mIsLocal)
+                    {
+                        this.ModelMediatorFacade.PushMessageController.PushSettingsToRemote();
+                    }
+                    break;
+                case DalrovoEventId.BATTERY_LEVEL_CHANGED:
+                    this.ViewOps.SetViewBatteryReading();
+                    break;
+                case DalrovoEventId.BLUETOOTH_CONNECTED:
+                case DalrovoEventId.BLUETOOTH_DISCONNECTED:
+                    this.ViewOps.SetBluetoothVisibility(id == DalrovoEventId.BLUETOOTH_CONNECTED);
+                    this.mIViewCloudButtonOps.SetBluetoothButtonVisibility(id == DalrovoEventId.BLUETOOTH_CONNECTED);
+                    break;
+                case DalrovoEventId.TIMER_TICK:
+                    this.ViewOps.HeaderDateTimeRefresh();
+                    this.mAutotestTicks = (this.ControllerOps.ControllerBusyAtAutotest() && this.ModelMediatorFacade.DalrovoFacade.Common.DeviceState == DeviceState.Autotest) ? this.mAutotestTicks + 1 : 0;
+                    if (this.mAutotestTicks >= AUTOTEST_TIMEOUT)
+                    {
+                        this.mAutotestTicks = 0;
+                        this.mIAutotestTimeout.TimeoutFailureHandler();
+                    }
+                    break;
+                case DalrovoEventId.FAR_END_TONE_ON:
+                    if (this.mEvtflag_callsetDisabled)
+                    {
+                        this.enableToneIfAutotestReady();
+                    }
+                    break;
+                case DalrovoEventId.FAR_END_TONE_OFF:
+                    if (this.mEvtflag_callsetDisabled)
+                    {
+                        this.disableToneIfEnabled();
+                    }
+                    break;
+                case DalrovoEventId.TALKSET_ON:
+                case DalrovoEventId.TALKSET_OFF:
+                    this.mEvtflag_callsetDisabled = (id == DalrovoEventId.TALKSET_OFF);
+                    break;
             }
         }
 

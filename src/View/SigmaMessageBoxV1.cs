@@ -1,0 +1,89 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Threading;
+using System.Windows.Forms;
+using Sigma.Model.Interfaces;
+using Sigma.Model.Utilities;
+
+namespace Sigma.View
+{
+	public class SigmaMessageBoxV1 : ISigmaMessageBox
+	{
+		private readonly SynchronizationContext mContext;
+		private readonly List<Form> mOpen = new List<Form>();
+
+		public SigmaMessageBoxV1()
+		{
+			mContext = (SynchronizationContext.Current as WindowsFormsSynchronizationContext) ?? new WindowsFormsSynchronizationContext();
+		}
+
+		private Form prvCreate(string caption, string text, MessageBoxButtons buttons)
+		{
+			var f = new Form { Text = string.IsNullOrEmpty(caption) ? "Sigma" : caption, Size = new Size(380, 170), StartPosition = FormStartPosition.CenterScreen, FormBorderStyle = FormBorderStyle.FixedDialog, ControlBox = false };
+			var panel = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 40, FlowDirection = FlowDirection.RightToLeft };
+			var results = (buttons == MessageBoxButtons.YesNo) ? new[] { DialogResult.No, DialogResult.Yes } : (buttons == MessageBoxButtons.OK) ? new[] { DialogResult.OK } : new DialogResult[0];
+			foreach (var r in results)
+			{
+				panel.Controls.Add(new Button { Text = r.ToString(), DialogResult = r });
+			}
+			f.Controls.Add(new Label { Text = text, Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter, Name = "MessageText" });
+			f.Controls.Add(panel);
+			return f;
+		}
+
+		private DialogResult prvShow(Form f)
+		{
+			lock (mOpen)
+			{
+				mOpen.Add(f);
+			}
+			var r = f.ShowDialog();
+			lock (mOpen)
+			{
+				mOpen.Remove(f);
+			}
+			f.Dispose();
+			return r;
+		}
+
+		private void prvPost(string text, MessageBoxButtons buttons)
+		{
+			mContext.Post(o => prvShow(prvCreate(null, text, buttons)), null);
+		}
+
+		public void ShowModalMode(string text)
+		{
+			prvPost(text, (MessageBoxButtons)(-1));
+		}
+
+		public void ShowMessageBoxOk(string text)
+		{
+			prvPost(text, MessageBoxButtons.OK);
+		}
+
+		public DialogResult ShowMessageBox(string caption, string text, MessageBoxIcon icon, MessageBoxButtons buttons)
+		{
+			var r = DialogResult.None;
+			mContext.Send(o => r = prvShow(prvCreate(caption, text, buttons)), null);
+			return r;
+		}
+
+		public void CloseAsync(int delayMs = 0)
+		{
+			ThreadPoolHelper.StaticStart(delegate
+			{
+				Thread.Sleep(delayMs);
+				mContext.Post(o =>
+				{
+					lock (mOpen)
+					{
+						foreach (var f in mOpen.ToArray())
+						{
+							f.Close();
+						}
+					}
+				}, null);
+			});
+		}
+	}
+}
