@@ -50,6 +50,7 @@ namespace Sigma
 			var unit = f.UnitInfo.UnitTypeOnBootUp;
 			var testType = (unit == UnitInfoOnBootUp.Copper) ? TestType.Copper : (unit == UnitInfoOnBootUp.Fiber) ? TestType.fxMultimode : TestType.MPO;
 			c.InterfaceSwitchingManager.DisplaySwitcher.Switch(DisplaySwitcherViewMind.GetTestTypeGroup(testType), testType);
+			c.AutoTestOps.PushManagedTestSettingsToTestSettingsUnmanaged();
 			form.Initialize(c, saving);
 			if (attachEventController)
 			{

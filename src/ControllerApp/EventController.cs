@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using Sigma.Model.ObserverPattern;
 using Sigma.Model.Data;
-using Sigma.Model.ViewMind;
 using System.Threading;
 using System.Collections.Generic;
 

@@ -59,6 +59,7 @@ namespace Sigma.View
 			else if (mController.DatabaseControllerOps.PerformDatabaseResultSaving(result) == ErrorCodeDB.OK)
 			{
 				SetButtonSaveToFalse();
+				f.PushMessageController.PushSettingsToRemote();
 				f.PushMessageController.PushRemoteViewData();
 			}
 			UpdateCurrentlabelandheader();

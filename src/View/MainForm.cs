@@ -66,7 +66,7 @@ namespace Sigma.View
 			mButtons.Controls.Add(mSaveUi.UiButtonSave);
 			prvButton("Home", () => f.StateMachineController.SetCurrentState(UIStates.UISTATE_AUTOTESTREADY));
 			prvButton("Exit", () => c.ControllerOps_ShutdownActionController());
-			mTestType.Items.AddRange(new object[] { "Copper", "fxMultimode", "fxSinglemode", "MPO" });
+			mTestType.Items.AddRange(new object[] { "Copper", "fxMultimode", "MPO", "fxSinglemode" });
 			mTestType.SelectedIndex = (int)unit;
 			mTestType.SelectionChangeCommitted += (s, e) => prvSwitchTestType((TestType)Enum.Parse(typeof(TestType), (string)mTestType.SelectedItem));
 			mButtons.Controls.Add(mTestType);
@@ -140,12 +140,14 @@ namespace Sigma.View
 					mTitle.Text = ((state == UIStates.TouchLens_FiberNetworkLimit) ? "Network limits: " : "Summary: ") + d.OverallResult.ToString().ToUpper();
 					mTitle.ForeColor = (d.OverallResult == ResultType.Pass) ? Color.Green : Color.Red;
 					mList.Items.AddRange(d.KeyPairList.Select(p => (object)(p.Key + ":  " + p.Value)).ToArray());
-					return;
 				}
-				mTitle.ForeColor = (state == UIStates.FAILURE_T_ERROR) ? Color.Red : Color.Black;
-				mTitle.Text = (state == UIStates.UISTATE_AUTOTESTING) ? "Autotest running..." : (state == UIStates.UISTATE_WIREMAP) ? "Wiremap"
-					: (state == UIStates.FAILURE_T_ERROR) ? "Autotest failed: timeout" : (state == UIStates.UISTATE_TONEENABLED) ? "Tone enabled by the far end"
-					: (state == UIStates.TOOLS_TONEGEN) ? "Tone generator " + mToneText : "Ready";
+				else
+				{
+					mTitle.ForeColor = (state == UIStates.FAILURE_T_ERROR) ? Color.Red : Color.Black;
+					mTitle.Text = (state == UIStates.UISTATE_AUTOTESTING) ? "Autotest running..." : (state == UIStates.UISTATE_WIREMAP) ? "Wiremap"
+						: (state == UIStates.FAILURE_T_ERROR) ? "Autotest failed: timeout" : (state == UIStates.UISTATE_TONEENABLED) ? "Tone enabled by the far end"
+						: (state == UIStates.TOOLS_TONEGEN) ? "Tone generator " + mToneText : "Ready";
+				}
 				var remote = mController.ModelMediatorFacade.RemoteViewDataTransferController.LastRemoteViewData;
 				if (remote != null)
 				{
@@ -178,7 +180,7 @@ namespace Sigma.View
 
 		public void AfterSetReference(SetReferenceCompletedE s)
 		{
-			prvOnUi(() => mUnit.Text = mController.ModelMediatorFacade.UnitInfo.UnitTypeOnBootUp + " reference: " + s);
+			prvOnUi(() => mUnit.Text = mUnit.Text.Split(',')[0] + ", reference: " + s);
 			mController.ModelMediatorFacade.StateMachineController.SetCurrentState(UIStates.UISTATE_AUTOTESTREADY);
 		}
 

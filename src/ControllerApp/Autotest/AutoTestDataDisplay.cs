@@ -2,14 +2,10 @@ using System;
 using System.Data;
 
 using Sigma.Model.Data;
-using Sigma.Model.Unmanaged;
 using Sigma.Model.Utilities;
 using Sigma.Model.Localization;
 using Sigma.Model.Rules;
 using Sigma.Model.ViewMind;
-using Sigma.Model.FiberWare;
-using Sigma.Model;
-using Sigma.View;
 
 namespace Sigma.Controller
 {

@@ -1,12 +1,8 @@
 using System;
 using System.Threading;
 
-using Sigma.Model.Unmanaged;
 using Xport.APIs.DatabaseModule;
-using Sigma.Model;
 using Sigma.Model.Utilities;
-using Sigma.Model.Interfaces;
-using Sigma.Model.Rules;
 
 using Sigma.Model.Data;
 

@@ -1,7 +1,5 @@
 using Xport.APIs.DatabaseModule;
-using Sigma.Model.Interfaces;
 using Sigma.Model.Data;
-using Sigma.Model.Rules;
 
 namespace Sigma.Controller
 {

@@ -1,7 +1,4 @@
-using Sigma.Model;
 using Sigma.Model.Data;
-using Sigma.Model.Utilities;
-using Sigma.Controller;
 
 namespace Sigma.View
 {

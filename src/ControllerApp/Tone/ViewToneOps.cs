@@ -1,4 +1,3 @@
-using Sigma.Model;
 
 namespace Sigma.View
 {

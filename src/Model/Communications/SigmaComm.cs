@@ -153,13 +153,15 @@ namespace Sigma.Model.Communications
 		public void PushSettingsToRemote()
 		{
 			var s = mFacade.ManagedSystemSetting.FetchData();
+			var cse = mFacade.ManagedTestSetting.FetchData();
+			cse.AutoTestInfoManaged.CableLabel = mFacade.LabelManagerController.GetCurrentTrimmedLabel();
 			prvPush(new SigmaCommData
 			{
 				bPushSettingToRemote = true,
 				DataRemote = new DataForRemoteOnly
 				{
 					dateTime = mFacade.SigmaDateTime.UtcNow,
-					ConsolidatedData = mFacade.ManagedTestSetting.FetchData(),
+					ConsolidatedData = cse,
 					LabelData = mFacade.LabelSettingData.FetchData(),
 					ProjectSetting = mFacade.ProjectSettings.FetchData(),
 					LengthMetricUnit = s.LengthMetricUnit,

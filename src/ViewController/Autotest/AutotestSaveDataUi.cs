@@ -1,9 +1,6 @@
 using System.Windows.Forms;
 using Resco.UIElements;
 using Sigma.Model.Data;
-using Sigma.Model.Utilities;
-using Sigma.Model.Localization;
-using Sigma.Model.ObserverPattern;
 
 namespace Sigma.View
 {

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using Sigma.Model.Data;
-using Sigma.Model.Interfaces;
 
 namespace Sigma.View
 {

@@ -1,8 +1,3 @@
-using Sigma.Model;
-using Sigma.Model.Unmanaged;
-using Sigma.Model.Localization;
-using Sigma.Model.ObserverPattern;
-using Sigma.Model.Utilities;
 using Sigma.Model.Data;
 using Sigma.Model.ViewMind;
 using Sigma.Model.FiberWare;
