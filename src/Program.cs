@@ -4,6 +4,7 @@ using Dalrovo.Hardware;
 using Sigma.Controller;
 using Sigma.Model.Communications;
 using Sigma.Model.Data;
+using Sigma.Model.ObserverPattern;
 using Sigma.Model.ViewMind;
 using Sigma.View;
 
@@ -15,14 +16,20 @@ namespace Sigma
 		static void Main()
 		{
 			var form = new MainForm();
-			Join(form, true);
+			Join(form, EventControllerFor);
 			TesterDevice.Current.ReadStandardInput();
 			Application.Run(form);
 		}
 
-		public static AbstractGenericActionController Join(MainForm form, bool attachEventController)
+		public static IObserverEvent EventControllerFor(AbstractGenericActionController c)
 		{
-			form.CreateControl();
+			var ec = EventController.getUniqueInstance();
+			ec.GetActionController(c);
+			return ec;
+		}
+
+		public static AbstractGenericActionController Join(MainForm form, Func<AbstractGenericActionController, IObserverEvent> events)
+		{
 			var isLocal = bool.Parse(TesterDevice.Read(TesterDevice.SettingFolder, "unit")["local"]);
 			var c = new AbstractGenericActionController(isLocal);
 			var f = c.ModelMediatorFacade;
@@ -52,12 +59,7 @@ namespace Sigma
 			c.InterfaceSwitchingManager.DisplaySwitcher.Switch(DisplaySwitcherViewMind.GetTestTypeGroup(testType), testType);
 			c.AutoTestOps.PushManagedTestSettingsToTestSettingsUnmanaged();
 			form.Initialize(c, saving);
-			if (attachEventController)
-			{
-				var ec = EventController.getUniqueInstance();
-				ec.GetActionController(c);
-				f.DalrovoFacade.Attach(ec);
-			}
+			f.DalrovoFacade.Attach(events(c));
 			c.ControllerOps.Initialize();
 			c.ControllerOps.SetControllerReadyState(true);
 			c.DatabaseControllerOps.InitDbs();

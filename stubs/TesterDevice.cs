@@ -17,6 +17,7 @@ namespace Dalrovo.Hardware
 		readonly Dictionary<string, object> mSettings = new Dictionary<string, object>();
 		volatile bool mRunning = true;
 		volatile bool mTestRunning;
+		readonly Thread mEventThread;
 		Stream mLink;
 		TcpListener mListener;
 
@@ -33,7 +34,8 @@ namespace Dalrovo.Hardware
 		{
 			Folder = folder;
 			Current = this;
-			new Thread(eventThread) { IsBackground = true }.Start();
+			mEventThread = new Thread(eventThread) { IsBackground = true };
+			mEventThread.Start();
 		}
 
 		public static string SettingFolder
@@ -146,6 +148,10 @@ namespace Dalrovo.Hardware
 			{
 				mLink.Close();
 			}
+			if (Thread.CurrentThread != mEventThread)
+			{
+				mEventThread.Join(2000);
+			}
 		}
 
 		public void ReadStandardInput()
@@ -220,12 +226,20 @@ namespace Dalrovo.Hardware
 			}
 			lock (mSettings)
 			{
-				var w = new BinaryWriter(l);
-				w.Write(frame.Length);
-				w.Write(frame);
-				w.Flush();
+				try
+				{
+					var w = new BinaryWriter(l);
+					w.Write(frame.Length);
+					w.Write(frame);
+					w.Flush();
+					return true;
+				}
+				catch (IOException)
+				{
+					mLink = null;
+					return false;
+				}
 			}
-			return true;
 		}
 	}
 }

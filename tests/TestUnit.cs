@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Dalrovo.Hardware;
 using Sigma.Controller;
 using Sigma.Model.Mediator;
+using Sigma.Model.ObserverPattern;
 using Sigma.Model.ViewMind;
 using Sigma.View;
 using Xunit;
@@ -18,8 +19,10 @@ namespace Sigma.Tests
 	public sealed class TestUnit : IDisposable
 	{
 		private static int sPort = 47300;
-		private readonly System.Windows.Forms.Timer mAnswering = new System.Windows.Forms.Timer { Interval = 50 };
-		private readonly HashSet<Form> mSeen = new HashSet<Form>();
+		[ThreadStatic]
+		private static System.Windows.Forms.Timer sAnswering;
+		private static TestUnit sCurrent;
+		private static readonly HashSet<Form> sSeen = new HashSet<Form>();
 		public readonly string Device, Data;
 		public readonly List<string> Messages = new List<string>();
 		public DialogResult Answer = DialogResult.Yes;
@@ -27,7 +30,7 @@ namespace Sigma.Tests
 		public AbstractGenericActionController Controller;
 		public TesterDevice Hardware;
 
-		public TestUnit(string type, bool local = true, string probe = "None", bool newLink = true, params string[] files)
+		public TestUnit(string type, bool local = true, string probe = "None", Func<AbstractGenericActionController, IObserverEvent> events = null, params string[] files)
 		{
 			Device = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sigma-dev-" + Guid.NewGuid())).FullName;
 			Data = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sigma-data-" + Guid.NewGuid())).FullName;
@@ -36,7 +39,7 @@ namespace Sigma.Tests
 			{
 				Write(files[i], files[i + 1]);
 			}
-			if (newLink)
+			if (local)
 			{
 				sPort++;
 			}
@@ -44,11 +47,16 @@ namespace Sigma.Tests
 			Environment.SetEnvironmentVariable("SIGMA_DATA", Data);
 			Environment.SetEnvironmentVariable("SIGMA_LINK", "127.0.0.1:" + sPort);
 			Form = new MainForm();
-			Controller = Program.Join(Form, local);
+			Controller = Program.Join(Form, events ?? Program.EventControllerFor);
 			Hardware = TesterDevice.Current;
 			Form.Show();
-			mAnswering.Tick += prvAnswerBoxes;
-			mAnswering.Start();
+			sCurrent = this;
+			if (sAnswering == null)
+			{
+				sAnswering = new System.Windows.Forms.Timer { Interval = 50 };
+				sAnswering.Tick += prvAnswerBoxes;
+				sAnswering.Start();
+			}
 		}
 
 		public SigmaModelMediatorFacade Facade
@@ -66,21 +74,21 @@ namespace Sigma.Tests
 			File.WriteAllText(Path.Combine(Device, file), content);
 		}
 
-		private void prvAnswerBoxes(object sender, EventArgs e)
+		private static void prvAnswerBoxes(object sender, EventArgs e)
 		{
-			foreach (var f in Application.OpenForms.Cast<Form>().Where(f => f != Form && !mSeen.Contains(f)).ToList())
+			foreach (var f in Application.OpenForms.Cast<Form>().Where(f => !sSeen.Contains(f)).ToList())
 			{
 				var text = f.Controls.Find("MessageText", true);
 				if (text.Length == 0)
 				{
 					continue;
 				}
-				mSeen.Add(f);
-				Messages.Add(text[0].Text);
-				var buttons = f.Controls.Find("", true).OfType<Button>().Select(b => b.DialogResult).ToList();
+				sSeen.Add(f);
+				sCurrent.Messages.Add(text[0].Text);
+				var buttons = f.Controls.OfType<FlowLayoutPanel>().SelectMany(p => p.Controls.OfType<Button>()).Select(b => b.DialogResult).ToList();
 				if (buttons.Count > 0)
 				{
-					f.DialogResult = buttons.Contains(Answer) ? Answer : buttons[0];
+					f.DialogResult = buttons.Contains(sCurrent.Answer) ? sCurrent.Answer : buttons[0];
 				}
 			}
 		}
@@ -119,7 +127,6 @@ namespace Sigma.Tests
 
 		public void Dispose()
 		{
-			mAnswering.Dispose();
 			Hardware.Stop();
 			if (Facade.Db != null)
 			{

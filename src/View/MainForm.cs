@@ -18,10 +18,10 @@ namespace Sigma.View
 		private readonly Label mBluetooth = new Label { AutoSize = true, Text = "BT", Visible = false, Name = "Bluetooth" };
 		private readonly Label mWifi = new Label { AutoSize = true, Text = "WiFi", Visible = false };
 		private readonly Label mDateTime = new Label { AutoSize = true, Name = "DateTime" };
-		private readonly Label mUnit = new Label { AutoSize = true };
+		private readonly Label mUnit = new Label { AutoSize = true, Name = "Unit" };
 		private readonly Label mTitle = new Label { Dock = DockStyle.Top, Height = 30, Font = new Font(FontFamily.GenericSansSerif, 13f, FontStyle.Bold), Name = "Title" };
 		private readonly ListBox mList = new ListBox { Dock = DockStyle.Fill, Name = "Pairs" };
-		private readonly PictureBox mWiremap = new PictureBox { Dock = DockStyle.Fill, SizeMode = PictureBoxSizeMode.CenterImage, Visible = false, Name = "Wiremap" };
+		private readonly PictureBox mWiremap = new PictureBox { Dock = DockStyle.Fill, SizeMode = PictureBoxSizeMode.CenterImage, Visible = false, Name = "WiremapPicture" };
 		private readonly ComboBox mTestType = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 120 };
 		private readonly FlowLayoutPanel mButtons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 76 };
 		private readonly AutotestSaveDataUi mSaveUi = AutotestSaveDataUi.GetContainer();
@@ -45,6 +45,7 @@ namespace Sigma.View
 			Controls.AddRange(new Control[] { mList, mWiremap, mSaveUi.UiPanelHeader, mTitle, top, mButtons });
 			mList.BringToFront();
 			mWiremap.BringToFront();
+			CreateHandle();
 		}
 
 		public void Initialize(AbstractGenericActionController c, IAutotestCommonSaving saving)

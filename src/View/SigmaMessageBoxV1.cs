@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Threading;
@@ -9,12 +10,12 @@ namespace Sigma.View
 {
 	public class SigmaMessageBoxV1 : ISigmaMessageBox
 	{
-		private readonly SynchronizationContext mContext;
+		private readonly Control mInvoker = new Control();
 		private readonly List<Form> mOpen = new List<Form>();
 
 		public SigmaMessageBoxV1()
 		{
-			mContext = (SynchronizationContext.Current as WindowsFormsSynchronizationContext) ?? new WindowsFormsSynchronizationContext();
+			mInvoker.CreateControl();
 		}
 
 		private Form prvCreate(string caption, string text, MessageBoxButtons buttons)
@@ -48,7 +49,7 @@ namespace Sigma.View
 
 		private void prvPost(string text, MessageBoxButtons buttons)
 		{
-			mContext.Post(o => prvShow(prvCreate(null, text, buttons)), null);
+			mInvoker.BeginInvoke((MethodInvoker)(() => prvShow(prvCreate(null, text, buttons))));
 		}
 
 		public void ShowModalMode(string text)
@@ -63,17 +64,15 @@ namespace Sigma.View
 
 		public DialogResult ShowMessageBox(string caption, string text, MessageBoxIcon icon, MessageBoxButtons buttons)
 		{
-			var r = DialogResult.None;
-			mContext.Send(o => r = prvShow(prvCreate(caption, text, buttons)), null);
-			return r;
+			return (DialogResult)mInvoker.Invoke((Func<DialogResult>)(() => prvShow(prvCreate(caption, text, buttons))));
 		}
 
 		public void CloseAsync(int delayMs = 0)
 		{
-			ThreadPoolHelper.StaticStart(delegate
+			ThreadHelper.CreateThread(delegate
 			{
 				Thread.Sleep(delayMs);
-				mContext.Post(o =>
+				mInvoker.BeginInvoke((MethodInvoker)delegate
 				{
 					lock (mOpen)
 					{
@@ -82,8 +81,8 @@ namespace Sigma.View
 							f.Close();
 						}
 					}
-				}, null);
-			});
+				});
+			}, true).Start();
 		}
 	}
 }

@@ -10,6 +10,7 @@ using Sigma.Model.Labeling;
 using Sigma.Model.Localization;
 using Sigma.Model.Rules;
 using Sigma.Model.Settings;
+using Sigma.Model.Utilities;
 using Sigma.Model.ViewMind;
 using Sigma.View;
 using Xport.APIs.DatabaseModule;
@@ -53,8 +54,8 @@ namespace Sigma.Model.Mediator
 			if (mSoundEnabled)
 			{
 				Dispose();
-				mPlayer = new SoundPlayer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, wavPath.TrimStart('\\').Replace('\\', Path.DirectorySeparatorChar)));
-				mPlayer.Play();
+				var player = mPlayer = new SoundPlayer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, wavPath.TrimStart('\\').Replace('\\', Path.DirectorySeparatorChar)));
+				ThreadHelper.CreateThread(player.PlaySync, true).Start();
 			}
 		}
 

@@ -2111,6 +2111,7 @@ namespace Sigma.Controller
             if (name.StartsWith("SETREF_"))
             {
                 this.AutoTestOps.setReferenceCompleted((SetReferenceCompletedE)Enum.Parse(typeof(SetReferenceCompletedE), name.Substring(7)));
+                this.SigmaMessageBox.CloseAsync(CLOSE_ASYNC_DELAY);
                 return;
             }
             switch (id)
@@ -2134,6 +2135,7 @@ namespace Sigma.Controller
                     break;
                 case DalrovoEventId.SET_IP_REFERENCE:
                     this.goHomeAndCompleteSetReference();
+                    this.SigmaMessageBox.CloseAsync(CLOSE_ASYNC_DELAY);
                     break;
                 case DalrovoEventId.SIGMA_MESSAGE_RECEIVED:
                     this.prvProcessReceivedSigmaMessage();

@@ -1,0 +1,121 @@
+using System;
+using System.Linq;
+using Sigma.Controller;
+using Sigma.Model.Data;
+using Sigma.Model.Labeling;
+using Sigma.Model.ObserverPattern;
+using Sigma.Model.ViewMind;
+using Xunit;
+
+namespace Sigma.Tests
+{
+	public class PairTests
+	{
+		private class RemoteEvents : IObserverEvent
+		{
+			private AbstractGenericActionController mController;
+
+			public RemoteEvents(AbstractGenericActionController c)
+			{
+				mController = c;
+			}
+
+			public void Update(DalrovoEventId id)
+			{
+				lock (this)
+				{
+					mController.ControllerOps_ActOnEvent(id);
+				}
+			}
+		}
+
+		private static TestUnit prvRemote()
+		{
+			return new TestUnit("Copper", false, events: c => new RemoteEvents(c), files: new[] { "copper", AutotestTests.GoodCopper });
+		}
+
+		private static void prvAutotestBothEnds(TestUnit local, TestUnit remote)
+		{
+			local.Click("Autotest");
+			remote.Raise("AUTOTEST_STARTED");
+			local.WaitFor(() => new[] { local, remote }.All(u => u.State == UIStates.TouchLens_Summary && u.Form.Controls.Find("Save", true)[0].Enabled));
+		}
+
+		[Fact]
+		public void RemoteTakesTheSettingsClockAndLabelThatTheLocalPushes()
+		{
+			using (var local = new TestUnit("Copper", files: new[] { "copper", AutotestTests.GoodCopper }))
+			{
+				var s = local.Facade.ManagedSystemSetting.FetchData();
+				s.LengthMetricUnit = LengthUnit.Feet;
+				local.Facade.ManagedSystemSetting.PushDataToMemoryAndFile(s);
+				local.Facade.SigmaDateTime.SetSystemUtcTime(DateTime.UtcNow.AddDays(3));
+				using (var remote = prvRemote())
+				{
+					remote.WaitFor(() => remote.Facade.ManagedSystemSetting.FetchData().LengthMetricUnit == LengthUnit.Feet);
+					Assert.InRange((remote.Facade.SigmaDateTime.UtcNow - DateTime.UtcNow).TotalDays, 2.9, 3.1);
+					Assert.Equal("A001", remote.Facade.ManagedTestSetting.FetchData().AutoTestInfoManaged.CableLabel);
+					Assert.True(System.IO.File.Exists(System.IO.Path.Combine(remote.Data, "ProjectSettingsData.xml")));
+				}
+			}
+		}
+
+		[Fact]
+		public void ResultSavedAtTheRemoteIsSavedByTheLocalUnderItsLabel()
+		{
+			using (var local = new TestUnit("Copper", files: new[] { "copper", AutotestTests.GoodCopper }))
+			using (var remote = prvRemote())
+			{
+				local.WaitFor(() => remote.Facade.ManagedTestSetting.FetchData().AutoTestInfoManaged.CableLabel == "A001");
+				prvAutotestBothEnds(local, remote);
+				remote.Click("Save");
+				remote.WaitFor(() => !remote.Form.Controls.Find("Save", true)[0].Enabled && remote.Facade.RemoteViewDataTransferController.LastRemoteViewData != null);
+				Assert.Equal(new[] { "A001  Copper  Pass" }, local.Facade.Db.GetOverview());
+				Assert.Equal(new[] { "A001  Copper  Pass" }, remote.Facade.RemoteViewDataTransferController.LastRemoteViewData.dataViewFieldsOverview);
+				Assert.True(remote.Controller.AutoTestOps.AutoTestOpsStatus.ResultSaved);
+				Assert.Equal("A002", local.Facade.LabelManagerController.GetCurrentTrimmedLabel());
+			}
+		}
+
+		[Fact]
+		public void LabelThatExistsAtTheLocalBringsTheDuplicateQuestionAndYesSavesIt()
+		{
+			using (var local = new TestUnit("Copper", files: new[] { "copper", AutotestTests.GoodCopper }))
+			using (var remote = prvRemote())
+			{
+				local.WaitFor(() => remote.Facade.ManagedTestSetting.FetchData().AutoTestInfoManaged.CableLabel == "A001");
+				prvAutotestBothEnds(local, remote);
+				local.Click("Save");
+				local.Facade.StateMachineController.SetCurrentState(UIStates.UISTATE_AUTOTESTREADY);
+				remote.Facade.StateMachineController.SetCurrentState(UIStates.UISTATE_AUTOTESTREADY);
+				remote.WaitFor(() => remote.Facade.ManagedTestSetting.FetchData().AutoTestInfoManaged.CableLabel == "A002");
+				var cse = remote.Facade.ManagedTestSetting.FetchData();
+				cse.AutoTestInfoManaged.CableLabel = "A001";
+				local.Write("copper", AutotestTests.GoodCopper.Replace("next=41.2", "next=30.0"));
+				prvAutotestBothEnds(local, remote);
+				remote.Settle();
+				remote.Click("Save");
+				remote.WaitFor(() => local.Messages.Concat(remote.Messages).Contains("Label A001 already exists at the other end. Replace it?") && local.Controller.AutoTestOps.AutoTestOpsStatus.ResultSaved);
+				Assert.Equal(new[] { "A001  Copper  Fail" }, local.Facade.Db.GetOverview());
+				Assert.True(remote.Controller.AutoTestOps.AutoTestOpsStatus.ResultSaved);
+			}
+		}
+
+		[Fact]
+		public void EmptyOrMissingMessageIsDroppedAndTheNextOneStillArrives()
+		{
+			using (var local = new TestUnit("Copper"))
+			using (var remote = prvRemote())
+			{
+				local.WaitFor(() => remote.Facade.ManagedTestSetting.FetchData().AutoTestInfoManaged.CableLabel == "A001");
+				remote.Raise("SIGMA_MESSAGE_RECEIVED");
+				local.Hardware.Send(new byte[] { 0 });
+				var labels = local.Facade.LabelSettingData.FetchData();
+				labels.CurrentLabel = "Z009";
+				local.Facade.PushMessageController.PushSettingsToRemote();
+				remote.WaitFor(() => remote.Facade.LabelSettingData.FetchData().CurrentLabel == "Z009");
+				Assert.Null(remote.Facade.SigmaComms.GetSigmaMessage());
+			}
+		}
+	}
+}
