@@ -35,6 +35,20 @@ namespace Sigma.Tests
 			}
 		}
 
+		[Theory]
+		[InlineData("Fiber", "MM", "fiber", "length=120\nloss1=1.6\nloss2=1.5", "A001  Fiber  Pass")]
+		[InlineData("MPO", "MPO", "mpo", "loss=0.4,0.5,0.4,0.5,0.4,0.5,0.4,0.5,0.4,0.5,0.4,1.8", "A001  MPO  Fail")]
+		public void FiberAndMpoResultsAreSavedUnderTheirLabel(string type, string probe, string file, string values, string saved)
+		{
+			using (var u = new TestUnit(type, probe: probe, files: new[] { file, values }))
+			{
+				prvAutotest(u);
+				u.Click("Save");
+				Assert.Equal(new[] { saved }, u.Facade.Db.GetOverview());
+				Assert.Equal(type == "MPO", u.Facade.Db.GetTestResult("A001").mpoTestResultFullManaged != null);
+			}
+		}
+
 		[Fact]
 		public void SavingWithFileBasedLabelsRecordsTheStatusAndMovesToTheNextLabel()
 		{

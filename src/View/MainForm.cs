@@ -101,6 +101,7 @@ namespace Sigma.View
 			else
 			{
 				mController.SigmaMessageBox.ShowMessageBoxOk(switcher.GetStringBasedFromUnitInfoAndSelectedTestType(unit, t));
+				mTestType.SelectedIndex = (int)unit;
 			}
 		}
 
