@@ -24,6 +24,7 @@ namespace Dalrovo.Hardware
 		public readonly string Folder;
 		public Dictionary<string, string> LastMeasurement = new Dictionary<string, string>();
 		public int TickMilliseconds = 1000;
+		public int MeasurementMilliseconds = 500;
 		public bool ToneOn, TalksetOn, AutoTestOnConnection, PolarityCheck;
 		public string Led = string.Empty;
 
@@ -78,7 +79,11 @@ namespace Dalrovo.Hardware
 			{
 				LastMeasurement = Read(file);
 				mTestRunning = true;
-				Raise("TEST_COMPLETE");
+				new Thread(() =>
+				{
+					Thread.Sleep(MeasurementMilliseconds);
+					Raise("TEST_COMPLETE");
+				}) { IsBackground = true }.Start();
 			}
 		}
 

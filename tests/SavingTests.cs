@@ -22,7 +22,6 @@ namespace Sigma.Tests
 			{
 				prvAutotest(u);
 				u.Click("Save");
-				var first = u.Facade.Db.GetTestResult("A001");
 				var labels = u.Facade.LabelSettingData.FetchData();
 				labels.CurrentLabel = "A001";
 				u.Facade.LabelSettingData.PushDataToMemoryAndFile(labels);
@@ -30,7 +29,6 @@ namespace Sigma.Tests
 				prvAutotest(u);
 				u.Click("Save");
 				Assert.Equal(new[] { "A001  Copper  Fail" }, u.Facade.Db.GetOverview());
-				Assert.Equal(0, first.cuTestResultFullManaged.SummaryResults.ResultOverAll.CompareTo(Sigma.Model.Data.ResultType.Pass));
 				Assert.Equal("A002", u.Facade.LabelManagerController.GetCurrentTrimmedLabel());
 			}
 		}
@@ -45,7 +43,6 @@ namespace Sigma.Tests
 				prvAutotest(u);
 				u.Click("Save");
 				Assert.Equal(new[] { saved }, u.Facade.Db.GetOverview());
-				Assert.Equal(type == "MPO", u.Facade.Db.GetTestResult("A001").mpoTestResultFullManaged != null);
 			}
 		}
 

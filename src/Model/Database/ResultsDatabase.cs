@@ -89,12 +89,6 @@ namespace Xport.APIs.DatabaseModule
 			return rows.ToArray();
 		}
 
-		public SigmaTestResult GetTestResult(string label)
-		{
-			var data = prvCommand("SELECT result FROM results WHERE label = @p0", label).ExecuteScalar() as byte[];
-			return (data == null) ? null : MemoryStreamHelper.GetObjectFromArrayByte<SigmaTestResult>(data);
-		}
-
 		public void closeAndDiposeDbConnection()
 		{
 			mConnection.Close();
