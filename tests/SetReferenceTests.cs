@@ -1,3 +1,4 @@
+using System.Windows.Forms;
 using Sigma.Model.Data;
 using Sigma.Model.ViewMind;
 using Xunit;
@@ -19,9 +20,14 @@ namespace Sigma.Tests
 		[Fact]
 		public void CopperSetReferenceSucceedsOnlyWithTheRemoteInWiremapMode()
 		{
-			using (var u = prvSetReference("Copper", "None", "SETREF_SuccessfulSetReference", "Set reference succeeded."))
+			using (var u = new TestUnit("Copper", files: new[] { "calibration", "outcome=SETREF_SuccessfulSetReference", "copper", AutotestTests.GoodCopper }))
 			{
-				u.WaitFor(() => u.State == UIStates.UISTATE_AUTOTESTREADY && u.Controller.ControllerOps.IsControllerReady());
+				u.Answer = DialogResult.None;
+				u.Click("SetReference");
+				u.WaitFor(() => u.Messages.Contains("Set reference succeeded.") && Application.OpenForms.Count == 1 && u.Controller.ControllerOps.IsControllerReady());
+				u.Click("Autotest");
+				u.WaitFor(() => u.State == UIStates.TouchLens_Summary);
+				u.Answer = DialogResult.Yes;
 				u.Write("unit", "type=Copper\nlocal=true\nbattery=77\nprobe=None\nfarend=NotConnected");
 				u.Click("SetReference");
 				u.WaitFor(() => u.Messages.Contains("Incorrect adapter: connect the remote unit in wiremap mode."));
@@ -49,7 +55,7 @@ namespace Sigma.Tests
 				u.Click("SetReference");
 				u.WaitFor(() => u.Controller.ControllerOps.IsControllerReady() && u.State == UIStates.UISTATE_HOME);
 				Assert.Equal(new[] { "Set reference in progress..." }, u.Messages);
-				u.WaitFor(() => System.Windows.Forms.Application.OpenForms.Count == 1);
+				u.WaitFor(() => Application.OpenForms.Count == 1);
 			}
 		}
 	}

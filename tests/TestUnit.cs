@@ -86,7 +86,7 @@ namespace Sigma.Tests
 				sSeen.Add(f);
 				sCurrent.Messages.Add(text[0].Text);
 				var buttons = f.Controls.OfType<FlowLayoutPanel>().SelectMany(p => p.Controls.OfType<Button>()).Select(b => b.DialogResult).ToList();
-				if (buttons.Count > 0)
+				if (buttons.Count > 0 && sCurrent.Answer != DialogResult.None)
 				{
 					f.DialogResult = buttons.Contains(sCurrent.Answer) ? sCurrent.Answer : buttons[0];
 				}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Sigma.Model.Interfaces;
@@ -44,7 +45,25 @@ namespace Sigma.View
 				mOpen.Remove(f);
 			}
 			f.Dispose();
+			if (r != DialogResult.Cancel)
+			{
+				prvClose(o => !o.Controls.OfType<FlowLayoutPanel>().Any(p => p.HasChildren));
+			}
 			return r;
+		}
+
+		private void prvClose(Func<Form, bool> which)
+		{
+			lock (mOpen)
+			{
+				for (int i = mOpen.Count - 1; i >= 0; i--)
+				{
+					if (which(mOpen[i]))
+					{
+						mOpen[i].Close();
+					}
+				}
+			}
 		}
 
 		private void prvPost(string text, MessageBoxButtons buttons)
@@ -72,16 +91,7 @@ namespace Sigma.View
 			ThreadHelper.CreateThread(delegate
 			{
 				Thread.Sleep(delayMs);
-				mInvoker.BeginInvoke((MethodInvoker)delegate
-				{
-					lock (mOpen)
-					{
-						foreach (var f in mOpen.ToArray())
-						{
-							f.Close();
-						}
-					}
-				});
+				mInvoker.BeginInvoke((MethodInvoker)(() => prvClose(f => true)));
 			}, true).Start();
 		}
 	}
