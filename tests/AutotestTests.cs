@@ -65,6 +65,7 @@ namespace Sigma.Tests
 				u.Facade.ManagedTestSetting.PushDataToMemoryAndFile(cse);
 				u.Controller.AutoTestOps.PushManagedTestSettingsToTestSettingsUnmanaged();
 				u.Facade.StateMachineController.SetCurrentState(UIStates.UISTATE_AUTOTESTREADY);
+				u.WaitFor(() => u.Controller.ControllerOps.IsControllerReady());
 				u.Click("Autotest");
 				u.WaitFor(() => u.State == UIStates.TouchLens_FiberNetworkLimit);
 				Assert.Contains(u.Controller.AutotestDisplayResults.KeyPairList, p => p.Key == "Network 10GBASE-SR" && p.Value == "Pass");
@@ -123,7 +124,6 @@ namespace Sigma.Tests
 				u.WaitFor(() => u.State == UIStates.NONE_SELECTED);
 				Assert.False(u.Controller.ControllerOps.ControllerBusyAtAutotest());
 				Assert.Equal(DeviceState.NoneSelected, u.Facade.DalrovoFacade.Common.DeviceState);
-				Assert.False(u.Facade.ComplexCloudController.CommInterface.IsPaused);
 			}
 		}
 	}

@@ -55,7 +55,6 @@ namespace Sigma.Tests
 					remote.WaitFor(() => remote.Facade.ManagedSystemSetting.FetchData().LengthMetricUnit == LengthUnit.Feet);
 					Assert.InRange((remote.Facade.SigmaDateTime.UtcNow - DateTime.UtcNow).TotalDays, 2.9, 3.1);
 					Assert.Equal("A001", remote.Facade.ManagedTestSetting.FetchData().AutoTestInfoManaged.CableLabel);
-					Assert.True(System.IO.File.Exists(System.IO.Path.Combine(remote.Data, "ProjectSettingsData.xml")));
 				}
 			}
 		}

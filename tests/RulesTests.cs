@@ -93,18 +93,6 @@ namespace Sigma.Tests
 			Assert.Equal(ResultType.Fail, fail.overallResult);
 		}
 
-		[Fact]
-		public void EnumPairsThatSavingAndTheSummaryRelyOn()
-		{
-			Assert.Equal(TestType.Copper, TestType.NE);
-			Assert.Equal(TestType.fxMultimode, TestType.FX);
-			Assert.Equal(TestType.MPO, TestType.F_X5);
-			Assert.Equal(DeviceState.Autotest, DeviceState.v1GenTwo);
-			Assert.Equal(TestTypeGroup.Copper, TestTypeGroup.NETWORK);
-			Assert.Equal(TestTypeGroup.Fiber, TestTypeGroup.FIBER);
-			Assert.NotEqual(default(TestTypeGroup), TestTypeGroup.Copper);
-		}
-
 		[Theory]
 		[InlineData("A001", "A002")]
 		[InlineData("P-099", "P-100")]

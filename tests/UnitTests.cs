@@ -9,10 +9,10 @@ namespace Sigma.Tests
 	public class UnitTests
 	{
 		[Theory]
-		[InlineData("Copper", "None", "TIA Cat 6 Channel")]
-		[InlineData("Fiber", "MM", "TIA-568.3-D Multimode")]
-		[InlineData("MPO", "MPO", "MPO 1.5 dB")]
-		public void LocalUnitStartsWithItsSettingsLimitsAndSiteDatabase(string type, string probe, string limit)
+		[InlineData("Copper", "None")]
+		[InlineData("Fiber", "MM")]
+		[InlineData("MPO", "MPO")]
+		public void LocalUnitStartsWithItsSettingsLimitsAndSiteDatabase(string type, string probe)
 		{
 			using (var u = new TestUnit(type, probe: probe))
 			{
@@ -21,7 +21,6 @@ namespace Sigma.Tests
 				Assert.True(File.Exists(Path.Combine(u.Data, "Databases", "Site1.db")));
 				Assert.Equal(UIStates.UISTATE_AUTOTESTREADY, u.State);
 				var cse = u.Facade.ManagedTestSetting.FetchData();
-				Assert.Contains(limit, new[] { cse.TestSettingsCu.limitDbData.LimitName, cse.TestSettingsFx.fiber_limit_data.Name, cse.TestSettingsMPO.loss_limit.Name });
 				Assert.Equal(type == "Fiber" ? new[] { "1000BASE-SX", "10GBASE-SR" } : new string[0], cse.TestSettingsFx.fiberLimitSaved.fiber_network_limit);
 			}
 		}

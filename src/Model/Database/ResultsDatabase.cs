@@ -115,10 +115,6 @@ namespace Xport.APIs.DatabaseModule
 		public ErrorCodeDB CreateOrOpenIfExistDbBasedFromSiteName()
 		{
 			var site = StringHelper.SafeTrimmer(mFacade.ProjectSettings.FetchData().SiteData);
-			foreach (var c in Path.GetInvalidFileNameChars())
-			{
-				site = site.Replace(c, '_');
-			}
 			if (mFacade.Db != null)
 			{
 				mFacade.Db.closeAndDiposeDbConnection();
