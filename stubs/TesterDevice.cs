@@ -17,6 +17,7 @@ namespace Dalrovo.Hardware
 		readonly Dictionary<string, object> mSettings = new Dictionary<string, object>();
 		volatile bool mRunning = true;
 		volatile bool mTestRunning;
+		volatile bool mStartedByFarEnd;
 		readonly Thread mEventThread;
 		Stream mLink;
 		TcpListener mListener;
@@ -87,6 +88,16 @@ namespace Dalrovo.Hardware
 			}
 		}
 
+		public void Autotest(string file)
+		{
+			if (!mStartedByFarEnd)
+			{
+				Send(new byte[0]);
+			}
+			mStartedByFarEnd = false;
+			Measure(file);
+		}
+
 		public void StopTest()
 		{
 			mTestRunning = false;
@@ -132,6 +143,14 @@ namespace Dalrovo.Hardware
 				else if (name == "TEST_COMPLETE" && !mTestRunning)
 				{
 					continue;
+				}
+				else if (name == "TEST_COMPLETE")
+				{
+					mStartedByFarEnd = false;
+				}
+				else if (name == "AUTOTEST_CANCELLED")
+				{
+					mTestRunning = false;
 				}
 				var h = EventRaised;
 				if (h != null && mRunning)
@@ -205,12 +224,21 @@ namespace Dalrovo.Hardware
 					}
 					mLink = c.GetStream();
 					Raise("FAR_END_CONNECTED");
+					if (AutoTestOnConnection)
+					{
+						Raise("AUTOTEST_STARTED");
+					}
 					var r = new BinaryReader(mLink);
 					while (mRunning)
 					{
 						var f = r.ReadBytes(r.ReadInt32());
 						var h = FrameReceived;
-						if (h != null)
+						if (f.Length == 0)
+						{
+							mStartedByFarEnd = true;
+							Raise("AUTOTEST_STARTED");
+						}
+						else if (h != null)
 						{
 							h(f);
 						}

@@ -34,11 +34,10 @@ namespace Sigma.Tests
 			return new TestUnit("Copper", false, events: c => new RemoteEvents(c), files: new[] { "copper", AutotestTests.GoodCopper });
 		}
 
-		private static void prvAutotestBothEnds(TestUnit local, TestUnit remote)
+		private static void prvAutotestBothEnds(TestUnit start, TestUnit other)
 		{
-			local.Click("Autotest");
-			remote.Raise("AUTOTEST_STARTED");
-			local.WaitFor(() => new[] { local, remote }.All(u => u.State == UIStates.TouchLens_Summary && u.Form.Controls.Find("Save", true)[0].Enabled));
+			start.Click("Autotest");
+			start.WaitFor(() => new[] { start, other }.All(u => u.State == UIStates.TouchLens_Summary && u.Form.Controls.Find("Save", true)[0].Enabled));
 		}
 
 		[Fact]
@@ -66,7 +65,7 @@ namespace Sigma.Tests
 			using (var remote = prvRemote())
 			{
 				local.WaitFor(() => remote.Facade.ManagedTestSetting.FetchData().AutoTestInfoManaged.CableLabel == "A001");
-				prvAutotestBothEnds(local, remote);
+				prvAutotestBothEnds(remote, local);
 				remote.Click("Save");
 				remote.WaitFor(() => !remote.Form.Controls.Find("Save", true)[0].Enabled && remote.Facade.RemoteViewDataTransferController.LastRemoteViewData != null);
 				Assert.Equal(new[] { "A001  Copper  Pass" }, local.Facade.Db.GetOverview());

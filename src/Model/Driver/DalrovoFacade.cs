@@ -102,7 +102,7 @@ namespace Sigma.Model.Driver
 
 		public SynelorError PerformTest(AutoTestType t)
 		{
-			Device.Measure(protMeasurementFile());
+			Device.Autotest(protMeasurementFile());
 			return SynelorError.NoProblemoSennor;
 		}
 
