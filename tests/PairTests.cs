@@ -71,7 +71,12 @@ namespace Sigma.Tests
 				Assert.Equal(new[] { "A001  Copper  Pass" }, local.Facade.Db.GetOverview());
 				Assert.Equal(new[] { "A001  Copper  Pass" }, remote.Facade.RemoteViewDataTransferController.LastRemoteViewData.dataViewFieldsOverview);
 				Assert.True(remote.Controller.AutoTestOps.AutoTestOpsStatus.ResultSaved);
-				Assert.Equal("A002", local.Facade.LabelManagerController.GetCurrentTrimmedLabel());
+				remote.WaitFor(() => new[] { local, remote }.All(u => u.Text("NextLabel") == "Next label: A002"));
+				prvAutotestBothEnds(remote, local);
+				remote.Settle();
+				remote.Click("Save");
+				remote.WaitFor(() => local.Facade.Db.GetOverview().Length == 2);
+				Assert.Equal("A002  Copper  Pass", local.Facade.Db.GetOverview()[1]);
 			}
 		}
 

@@ -103,6 +103,7 @@ namespace Sigma.View
 		public void SetButtonSaveToFalse()
 		{
 			SetSaveButton(false);
+			UpdateCurrentlabelandheader();
 		}
 
 		public bool AutosaveProcessing()

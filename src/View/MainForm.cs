@@ -36,7 +36,7 @@ namespace Sigma.View
 			mSaveUi.UiPanelHeader = new UIPanel { Dock = DockStyle.Top, Height = 26 };
 			mSaveUi.UiCurrentLabel = new UILabel { AutoSize = true, Name = "CurrentLabel" };
 			mSaveUi.UiLabelLimit = new UILabel { AutoSize = true };
-			mSaveUi.UiOptionNextLabel = new OptionLabel { AutoSize = true, Enabled = false };
+			mSaveUi.UiOptionNextLabel = new OptionLabel { AutoSize = true, Enabled = false, Name = "NextLabel" };
 			mSaveUi.UiImagePassFail = new UIImage { Size = new Size(20, 20) };
 			mSaveUi.UiButtonSave = new UIButton { Text = "Save", Enabled = false, Name = "Save" };
 			var header = new FlowLayoutPanel { Dock = DockStyle.Fill };
@@ -124,6 +124,10 @@ namespace Sigma.View
 				d.CurrentLabel = input.DataStringTrimmed;
 				store.PushDataToMemoryAndFile(d);
 				mController.AutotestCommonSaving.UpdateCurrentlabelandheader();
+				if (mController.ModelMediatorFacade.UnitInfo.IsLocal())
+				{
+					mController.ModelMediatorFacade.PushMessageController.PushSettingsToRemote();
+				}
 			}
 		}
 

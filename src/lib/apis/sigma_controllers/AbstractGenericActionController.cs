@@ -2024,6 +2024,7 @@ namespace Sigma.Controller
                             this.mIDatabaseControllerOps.PerformDatabaseResultSaving(sigmaTestResultNE);
                             setResultToSavedAndCloseKeyboardAndSetAllAutotestButtonSaveToFalse();
                             this.ModelMediatorFacade.PushMessageController.PushLabelToFarEnd(work, true, true);
+                            this.ModelMediatorFacade.PushMessageController.PushSettingsToRemote();
                         }
                     }
 
