@@ -29,9 +29,9 @@ namespace Sigma.Tests
 			}
 		}
 
-		private static TestUnit prvRemote()
+		private static TestUnit prvRemote(string type = "Copper", string probe = "None", string file = "copper", string values = AutotestTests.GoodCopper)
 		{
-			return new TestUnit("Copper", false, events: c => new RemoteEvents(c), files: new[] { "copper", AutotestTests.GoodCopper });
+			return new TestUnit(type, false, probe, c => new RemoteEvents(c), file, values);
 		}
 
 		private static void prvAutotestBothEnds(TestUnit start, TestUnit other)
@@ -101,6 +101,46 @@ namespace Sigma.Tests
 				remote.WaitFor(() => local.Messages.Concat(remote.Messages).Contains("Label A001 already exists at the other end. Replace it?") && local.Controller.AutoTestOps.AutoTestOpsStatus.ResultSaved);
 				Assert.Equal(new[] { "A001  Copper  Fail" }, local.Facade.Db.GetOverview());
 				Assert.True(remote.Controller.AutoTestOps.AutoTestOpsStatus.ResultSaved);
+			}
+		}
+
+		[Fact]
+		public void RemoteGradesItsAutotestAgainstTheLimitTheLocalPushed()
+		{
+			const string losses = "loss=0.35,0.33,0.41,0.52,0.38,0.47,0.44,0.39,0.5,0.48,0.36,0.42";
+			using (var local = new TestUnit("MPO", probe: "MPO", files: new[] { "mpo", losses }))
+			{
+				var cse = local.Facade.ManagedTestSetting.FetchData();
+				cse.TestSettingsMPO.loss_limit.Loss = 0.3f;
+				local.Facade.ManagedTestSetting.PushDataToMemoryAndFile(cse);
+				using (var remote = prvRemote("MPO", "MPO", "mpo", losses))
+				{
+					remote.WaitFor(() => remote.Facade.ManagedTestSetting.FetchData().TestSettingsMPO.loss_limit.Loss == 0.3f);
+					remote.Click("Autotest");
+					remote.WaitFor(() => remote.State == UIStates.TouchLens_Summary);
+					Assert.Equal(ResultType.Fail, remote.Controller.AutotestDisplayResults.OverallResult);
+				}
+			}
+		}
+
+		[Fact]
+		public void FiberRemoteShowsTheNetworksItHoldsFromTheLocal()
+		{
+			const string values = "length=120\nloss1=1.6\nloss2=1.5";
+			Func<TestUnit, string[]> networks = u => u.Controller.AutotestDisplayResults.KeyPairList.Select(p => p.Key).Where(k => k.StartsWith("Network")).ToArray();
+			using (var alone = prvRemote("Fiber", "MM", "fiber", values))
+			{
+				alone.Click("Autotest");
+				alone.WaitFor(() => alone.State == UIStates.TouchLens_Summary);
+				Assert.Empty(networks(alone));
+			}
+			using (var local = new TestUnit("Fiber", probe: "MM", files: new[] { "fiber", values }))
+			using (var remote = prvRemote("Fiber", "MM", "fiber", values))
+			{
+				local.WaitFor(() => remote.Facade.ManagedTestSetting.FetchData().TestSettingsFx.fiberLimitSaved.fiber_network_limit.Length == 2);
+				prvAutotestBothEnds(local, remote);
+				Assert.Equal(new[] { "Network 1000BASE-SX", "Network 10GBASE-SR" }, networks(remote));
+				Assert.Equal(networks(local), networks(remote));
 			}
 		}
 

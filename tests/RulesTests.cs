@@ -3,6 +3,7 @@ using Dalrovo.Hardware;
 using Sigma.Model.Data;
 using Sigma.Model.Labeling;
 using Sigma.Model.Mediator;
+using Sigma.Model.Settings;
 using Sigma.Model.Unmanaged;
 using Sigma.Model.Utilities;
 using Xunit;
@@ -68,13 +69,18 @@ namespace Sigma.Tests
 			fs.connectorSpliceData.nSplices = 1;
 			fs.connectorSpliceData.lossPerSplice = 30;
 			m.Dispose();
+			var data = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sigma-data-" + System.Guid.NewGuid())).FullName;
+			System.Environment.SetEnvironmentVariable("SIGMA_DATA", data);
+			var cse = new ConsolidatedSettings();
+			cse.TestSettingsFx.fiberLimitSaved = new FiberLimitSaved { fiber_network_limit = new[] { "10GBASE-SR", "1000BASE-SX" }, fiber_network_limit_idx = new[] { 0, 1 } };
+			new SettingsStore<ConsolidatedSettings>(data).PushDataToMemoryAndFile(cse);
 			var r = SigmaTestResultUtilityFiber.UnmanagedTestResultToManagedTestResults(new FiberTier1TestResult { LengthM = 500, Loss1 = 3.29f, Loss2 = 2.6f }, true);
 			var values = r.fiber_test_result_summary.Values;
 			Assert.Equal(3.3f, values[0].Limit, 3);
 			Assert.Equal(2.55f, values[1].Limit, 3);
 			Assert.Equal(new[] { ResultType.Pass, ResultType.Fail }, values.Select(v => v.Result).ToArray());
 			Assert.Equal(ResultType.Fail, r.fiber_test_result_summary.overallResult);
-			Assert.Equal(new[] { ResultType.Pass, ResultType.Fail }, r.fiber_test_result_Detail.Results.Select(n => n.result).ToArray());
+			Assert.Equal(new[] { ResultType.Fail, ResultType.Pass }, r.fiber_test_result_Detail.Results.Select(n => n.result).ToArray());
 		}
 
 		[Fact]

@@ -1,6 +1,7 @@
 using System;
 using Sigma.Model.Data;
 using Sigma.Model.Rules;
+using Sigma.Model.Settings;
 using Sigma.Model.Unmanaged;
 using Xport.APIs.PostProcessingModule;
 
@@ -88,12 +89,12 @@ namespace Sigma.Model.Utilities
 			s.Values.Add(MeasuredValue.Check("Loss wavelength 1 (dB)", raw.Loss1, budget1, true));
 			s.Values.Add(MeasuredValue.Check("Loss wavelength 2 (dB)", raw.Loss2, budget2, true));
 			s.overallResult = MeasuredValue.Overall(s.Values);
-			var networks = LimitFile.Networks;
-			for (int q = 0; q < networks.Count; q++)
+			var saved = new SettingsStore<ConsolidatedSettings>(SettingsFolder.Path).FetchData().TestSettingsFx.fiberLimitSaved;
+			for (int q = 0; q < saved.fiber_network_limit.Length; q++)
 			{
-				var n = networks[q];
+				var n = LimitFile.Find("Network", saved.fiber_network_limit[q]);
 				var pass = raw.Loss1 <= LimitFile.Value(n, "Loss1") && raw.Loss2 <= LimitFile.Value(n, "Loss2") && raw.LengthM <= LimitFile.Value(n, "MaxLength");
-				r.fiber_test_result_Detail.Results.Add(new FiberNetworkResultsManaged { limitIdx = q, limit_name = (string)n.Attribute("Name"), result = pass ? ResultType.Pass : ResultType.Fail });
+				r.fiber_test_result_Detail.Results.Add(new FiberNetworkResultsManaged { limitIdx = saved.fiber_network_limit_idx[q], limit_name = saved.fiber_network_limit[q], result = pass ? ResultType.Pass : ResultType.Fail });
 			}
 			return r;
 		}

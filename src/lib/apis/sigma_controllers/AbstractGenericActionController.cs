@@ -2140,6 +2140,10 @@ namespace Sigma.Controller
                     break;
                 case DalrovoEventId.SIGMA_MESSAGE_RECEIVED:
                     this.prvProcessReceivedSigmaMessage();
+                    if (!this.mIsLocal)
+                    {
+                        this.AutoTestOps.PushManagedTestSettingsToTestSettingsUnmanaged();
+                    }
                     break;
                 case DalrovoEventId.FAR_END_CONNECTED:
                     if (this.mIsLocal)
