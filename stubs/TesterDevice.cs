@@ -24,8 +24,8 @@ namespace Dalrovo.Hardware
 
 		public readonly string Folder;
 		public Dictionary<string, string> LastMeasurement = new Dictionary<string, string>();
-		public int TickMilliseconds = 1000;
-		public int MeasurementMilliseconds = 500;
+		const int TickMilliseconds = 1000;
+		const int MeasurementMilliseconds = 500;
 		public bool ToneOn, TalksetOn, AutoTestOnConnection, PolarityCheck;
 		public string Led = string.Empty;
 
