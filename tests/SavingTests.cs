@@ -69,7 +69,8 @@ namespace Sigma.Tests
 			using (var u = new TestUnit("Copper", files: new[] { "copper", AutotestTests.GoodCopper }))
 			{
 				prvAutotest(u);
-				using (var c = new SqliteConnection("Data Source=" + Path.Combine(u.Data, "Databases", "Site1.db")))
+				var file = Path.Combine(u.Data, "Databases", "Site1.db");
+				using (var c = new SqliteConnection("Data Source=" + file))
 				{
 					c.Open();
 					var refuse = c.CreateCommand();
@@ -80,6 +81,10 @@ namespace Sigma.Tests
 				u.WaitFor(() => u.Messages.Contains("Results Not Saved!"));
 				Assert.False(u.Controller.AutoTestOps.AutoTestOpsStatus.ResultSaved);
 				Assert.Equal("A001", u.Facade.LabelManagerController.GetCurrentTrimmedLabel());
+				File.WriteAllText(file, "not a database, not a database, not a database, not a database");
+				u.Controller.DatabaseControllerOps.CreateOrOpenIfExistDbBasedFromSiteName();
+				u.Click("Save");
+				u.WaitFor(() => u.Messages.FindAll(m => m == "Results Not Saved!").Count == 2);
 			}
 		}
 	}

@@ -73,7 +73,7 @@ namespace Sigma.Controller
 
 			if (interlockerDbSaving.CheckLockAndSetIfFree ()) {
 				try {
-					if (data == null) {			
+					if (data == null || mAbstractController.ModelMediatorFacade.Db == null) {			
 						mAbstractController.ModelMediatorFacade.SigmaMessageBox.ShowMessageBoxOk ("Results Not Saved!");	
 						return ErrorCodeDB.NotFound;
 					}
@@ -85,10 +85,7 @@ namespace Sigma.Controller
 					var uniqueTestID = System.DateTime.Now.ToString("yyyyMMdd_HHmmss") + uniqueness;
 					var label = StringHelper.SafeTrimmer(data.autotestInfoCommonManaged.CableLabel);
 
-					if (mAbstractController.ModelMediatorFacade.Db.CheckIfLabelIdExist(label))
-					{
-						mAbstractController.ModelMediatorFacade.Db.removeTestResultsBasedFromLabel(label);
-					}
+					var labelExists = mAbstractController.ModelMediatorFacade.Db.CheckIfLabelIdExist(label);
 						
 					var resultTypeOverAll = ResultType.Pass;
 					var s = mAbstractController.ModelMediatorFacade.TestViewMind.TestType; 
@@ -118,6 +115,11 @@ namespace Sigma.Controller
 						retCode = mAbstractController.ModelMediatorFacade.Db.insertMPOResult (testRes, uniqueTestID);
 						resultTypeOverAll = testRes.mpoTestResultFullManaged.overallResult;
 						break;
+					}
+
+					if (retCode == ErrorCodeDB.OK && labelExists)
+					{
+						mAbstractController.ModelMediatorFacade.Db.removeTestResultsBasedFromLabel(label, uniqueTestID);
 					}
 
 					var labelData = mAbstractController.ModelMediatorFacade.LabelSettingData.FetchData ();

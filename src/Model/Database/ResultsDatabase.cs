@@ -18,7 +18,15 @@ namespace Xport.APIs.DatabaseModule
 		{
 			mConnection = new SqliteConnection("Data Source=" + file);
 			mConnection.Open();
-			prvCommand("CREATE TABLE IF NOT EXISTS results (label TEXT, test_id TEXT PRIMARY KEY, test_type TEXT, overall TEXT, result BLOB)").ExecuteNonQuery();
+			try
+			{
+				prvCommand("CREATE TABLE IF NOT EXISTS results (label TEXT, test_id TEXT PRIMARY KEY, test_type TEXT, overall TEXT, result BLOB)").ExecuteNonQuery();
+			}
+			catch (Exception)
+			{
+				mConnection.Dispose();
+				throw;
+			}
 		}
 
 		private SqliteCommand prvCommand(string sql, params object[] args)
@@ -37,9 +45,9 @@ namespace Xport.APIs.DatabaseModule
 			return Convert.ToInt32(prvCommand("SELECT COUNT(*) FROM results WHERE label = @p0", label).ExecuteScalar()) > 0;
 		}
 
-		public void removeTestResultsBasedFromLabel(string label)
+		public void removeTestResultsBasedFromLabel(string label, string keptTestId)
 		{
-			prvCommand("DELETE FROM results WHERE label = @p0", label).ExecuteNonQuery();
+			prvCommand("DELETE FROM results WHERE label = @p0 AND test_id <> @p1", label, keptTestId).ExecuteNonQuery();
 		}
 
 		private ErrorCodeDB prvInsert(SigmaTestResult r, string uniqueTestId, string testType, ResultType overall)

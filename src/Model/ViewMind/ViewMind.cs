@@ -250,13 +250,16 @@ namespace Sigma.Model.ViewMind
 					int far = s.FarEndPins[pin];
 					g.DrawString(pin.ToString(), font, Brushes.Black, 10, y - 7);
 					g.DrawString(pin.ToString(), font, Brushes.Black, 235, y - 7);
-					if (far == 0)
+					using (var pen = new Pen((far == pin) ? Color.Green : Color.Red, 2))
 					{
-						g.DrawLine(new Pen(Color.Red, 2), 30, y, 80, y);
-					}
-					else
-					{
-						g.DrawLine(new Pen((far == pin) ? Color.Green : Color.Red, 2), 30, y, 225, far * 20);
+						if (far == 0)
+						{
+							g.DrawLine(pen, 30, y, 80, y);
+						}
+						else
+						{
+							g.DrawLine(pen, 30, y, 225, far * 20);
+						}
 					}
 				}
 				var length = s.Values.Find(v => v.Name == "Length (m)");
