@@ -130,7 +130,7 @@ namespace Sigma.Tests
 			Hardware.Stop();
 			if (Facade.Db != null)
 			{
-				Facade.Db.closeAndDiposeDbConnection();
+				Facade.Db.closeAndDisposeDbConnection();
 			}
 			Form.Dispose();
 		}

@@ -26,10 +26,10 @@ namespace Sigma.Controller
 		AbstractGenericActionController mAbstractActionController;
 
 		private Thread mThread;
-		volatile private bool evntThreadStarted;
+		volatile private bool eventThreadStarted;
 
 		private bool eventEnableFlag = true;
-		private bool SelectEventEnableFlag = true;
+		private bool selectEventEnableFlag = true;
 
 		private EventController()
 		{
@@ -50,7 +50,7 @@ namespace Sigma.Controller
 		{
 			lock (mLockobject) {
 				if (eventEnableFlag) {
-					if (SelectEventEnableFlag) {
+					if (selectEventEnableFlag) {
 						mAbstractActionController.ControllerOps_ActOnEvent (id);                         
 					} else if (id == DalrovoEventId.TEST_COMPLETE || id == DalrovoEventId.SET_IP_REFERENCE || id == DalrovoEventId.RQuickTestFiberAdapterSerialMismatch) {						
 						mAbstractActionController.ControllerOps_ActOnEvent (id);
@@ -83,9 +83,9 @@ namespace Sigma.Controller
 		{			
 		}
 
-		private void mThreadBackground() 
+		private void eventThreadLoop() 
 		{
-			while (evntThreadStarted) 
+			while (eventThreadStarted) 
 			{
 				if (this.mAbstractActionController.ControllerOps.IsControllerReadyToReceiveEvents()) 
 				{
@@ -95,7 +95,7 @@ namespace Sigma.Controller
 						var dalrovoEventId = ((DalrovoEventId)nullableDalrovoEventId);
 
 						if (eventEnableFlag) {
-							if (SelectEventEnableFlag) {
+							if (selectEventEnableFlag) {
 								mAbstractActionController.ControllerOps_ActOnEvent (dalrovoEventId);
 							} else if (dalrovoEventId == DalrovoEventId.TEST_COMPLETE || dalrovoEventId == DalrovoEventId.SET_IP_REFERENCE || dalrovoEventId == DalrovoEventId.RQuickTestFiberAdapterSerialMismatch) {
 								mAbstractActionController.ControllerOps_ActOnEvent (dalrovoEventId);
@@ -115,7 +115,7 @@ namespace Sigma.Controller
 
 		public void SetSelectEventEnableFlag(bool b)
 		{
-			this.SelectEventEnableFlag = b;
+			this.selectEventEnableFlag = b;
 		}
 
 	}

@@ -41,7 +41,7 @@ namespace Sigma.View
 			{
 				ui.Origin = origin;
 			}
-			UpdateCurrentlabelandheader();
+			UpdateCurrentLabelAndHeader();
 		}
 
 		public void PerformSaveResult()
@@ -62,10 +62,10 @@ namespace Sigma.View
 				f.PushMessageController.PushSettingsToRemote();
 				f.PushMessageController.PushRemoteViewData();
 			}
-			UpdateCurrentlabelandheader();
+			UpdateCurrentLabelAndHeader();
 		}
 
-		public void UpdateCurrentlabelandheader()
+		public void UpdateCurrentLabelAndHeader()
 		{
 			var label = mController.ModelMediatorFacade.LabelManagerController.GetCurrentTrimmedLabel();
 			var result = mController.StrategyAutotestDataToGuiManager.IStrategyAutotestDataToGui.GetSigmaTestResult();
@@ -103,7 +103,7 @@ namespace Sigma.View
 		public void SetButtonSaveToFalse()
 		{
 			SetSaveButton(false);
-			UpdateCurrentlabelandheader();
+			UpdateCurrentLabelAndHeader();
 		}
 
 		public bool AutosaveProcessing()

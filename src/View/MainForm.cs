@@ -73,7 +73,7 @@ namespace Sigma.View
 			mButtons.Controls.Add(mTestType);
 			saving.SetParentForm(this);
 			saving.Subscribe(mSaveUi);
-			saving.UpdateCurrentlabelandheader();
+			saving.UpdateCurrentLabelAndHeader();
 			ForceRefresh();
 			RefreshDateTime();
 		}
@@ -123,7 +123,7 @@ namespace Sigma.View
 				var d = store.FetchData();
 				d.CurrentLabel = input.DataStringTrimmed;
 				store.PushDataToMemoryAndFile(d);
-				mController.AutotestCommonSaving.UpdateCurrentlabelandheader();
+				mController.AutotestCommonSaving.UpdateCurrentLabelAndHeader();
 				if (mController.ModelMediatorFacade.UnitInfo.IsLocal())
 				{
 					mController.ModelMediatorFacade.PushMessageController.PushSettingsToRemote();
@@ -195,9 +195,9 @@ namespace Sigma.View
 			prvOnUi(() => ((Button)mButtons.Controls["Autotest"]).PerformClick());
 		}
 
-		public void UpdateToolsToneGenGui(bool Tonegenstate)
+		public void UpdateToolsToneGenGui(bool toneGenState)
 		{
-			mToneText = Tonegenstate ? "ON" : "OFF";
+			mToneText = toneGenState ? "ON" : "OFF";
 			ForceRefresh();
 		}
 
@@ -205,7 +205,7 @@ namespace Sigma.View
 		{
 			RefreshDateTime();
 			ForceRefresh();
-			mController.AutotestCommonSaving.UpdateCurrentlabelandheader();
+			mController.AutotestCommonSaving.UpdateCurrentLabelAndHeader();
 		}
 
 		public void SetWifiAdhocButtonVisibility(bool visibility)

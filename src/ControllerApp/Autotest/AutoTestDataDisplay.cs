@@ -106,7 +106,7 @@ namespace Sigma.Controller
 		protected override void protProcessAutotestResultView()
 		{
 			SigmaTestResult mgdSgmResult = mAbstractController.StrategyAutotestDataToGuiManager.IStrategyAutotestDataToGui.GetSigmaTestResult();
-			var isFileBasedLabelung = mAbstractController.ModelMediatorFacade.LabelSettingData.FetchData().IsFileBasedLabeling();
+			var isFileBasedLabeling = mAbstractController.ModelMediatorFacade.LabelSettingData.FetchData().IsFileBasedLabeling();
 			mAbstractController.AutotestDisplayResults.CreateKeyPairListMargins(mgdSgmResult, true, true, null);
 
 			if (( ((int)mgdSgmResult.fxTestResultFullManaged.fiber_test_result_summary.fiberTestParameters) & 0x01) != 0 &&
@@ -120,7 +120,7 @@ namespace Sigma.Controller
 					mAbstractController.ModelMediatorFacade.StateMachineController.SetCurrentState (UIStates.TouchLens_FiberNetworkLimit, false);
 				} else {				
 					mAbstractController.ModelMediatorFacade.StateMachineController.SetCurrentState(UIStates.TouchLens_BackToHomeAutotestSummary, true);
-					if (isFileBasedLabelung) {
+					if (isFileBasedLabeling) {
 						mAbstractController.ModelMediatorFacade.SigmaMessageBox.ShowModalMode(mAbstractController.ModelMediatorFacade.LanguageMgrController.GetString(LanguageKey.SCREEN_AUTOTEST_LABEL_FINISH_JOB_MSG));
 					} else {
 						mAbstractController.ModelMediatorFacade.SigmaMessageBox.ShowModalMode(mAbstractController.ModelMediatorFacade.LanguageMgrController.GetString(LanguageKey.SCREEN_AUTOTEST_MENU_FINISH_JOB_MSG));

@@ -136,7 +136,7 @@ namespace Sigma.Controller
 							perfGrade = data.autotestInfoCommonManaged.cableDbData.PerformanceGrade;
 						}
 
-						mAbstractController.ModelMediatorFacade.LabelManagerController.FileBasedLabelList.UpdateStatus (mAbstractController.ModelMediatorFacade.LabelManagerController.GetCurrentTrimmedLabel (), mAbstractController.ModelMediatorFacade.LabelManagerController.FileBasedLabelList.Ispassedlbt (resultTypeOverAll), perfGrade, s);
+						mAbstractController.ModelMediatorFacade.LabelManagerController.FileBasedLabelList.UpdateStatus (mAbstractController.ModelMediatorFacade.LabelManagerController.GetCurrentTrimmedLabel (), mAbstractController.ModelMediatorFacade.LabelManagerController.FileBasedLabelList.IsPassed (resultTypeOverAll), perfGrade, s);
 					} else if (labelData.IsMemoryBasedLabeling()) {
 						var currLabel = mAbstractController.ModelMediatorFacade.LabelManagerController.GetCurrentTrimmedLabel();
 							
@@ -155,7 +155,7 @@ namespace Sigma.Controller
 
 		public ErrorCodeDB InitDbs()
 		{		
-			mAbstractController.ModelMediatorFacade.DbFacadeOps.InitDps ();
+			mAbstractController.ModelMediatorFacade.DbFacadeOps.InitDbs ();
 			return ErrorCodeDB.OK;
 		}
 

@@ -3,6 +3,6 @@ namespace Sigma.View
 {
 	public interface IViewToneOps
 	{
-		void UpdateToolsToneGenGui(bool Tonegenstate);
+		void UpdateToolsToneGenGui(bool toneGenState);
 	}
 }

@@ -97,7 +97,7 @@ namespace Xport.APIs.DatabaseModule
 			return rows.ToArray();
 		}
 
-		public void closeAndDiposeDbConnection()
+		public void closeAndDisposeDbConnection()
 		{
 			mConnection.Close();
 			mConnection.Dispose();
@@ -115,7 +115,7 @@ namespace Xport.APIs.DatabaseModule
 			mFolder = Path.Combine(folder, "Databases");
 		}
 
-		public void InitDps()
+		public void InitDbs()
 		{
 			Directory.CreateDirectory(mFolder);
 		}
@@ -125,7 +125,7 @@ namespace Xport.APIs.DatabaseModule
 			var site = StringHelper.SafeTrimmer(mFacade.ProjectSettings.FetchData().SiteData);
 			if (mFacade.Db != null)
 			{
-				mFacade.Db.closeAndDiposeDbConnection();
+				mFacade.Db.closeAndDisposeDbConnection();
 			}
 			try
 			{

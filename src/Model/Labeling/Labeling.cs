@@ -61,7 +61,7 @@ namespace Sigma.Model.Labeling
 			get { return Labels.FirstOrDefault(l => !Status.ContainsKey(l)) ?? string.Empty; }
 		}
 
-		public bool Ispassedlbt(ResultType r)
+		public bool IsPassed(ResultType r)
 		{
 			return r == ResultType.Pass;
 		}

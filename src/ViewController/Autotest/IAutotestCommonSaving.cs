@@ -13,7 +13,7 @@ namespace Sigma.View
 
 		void PerformSaveResult();
 
-		void UpdateCurrentlabelandheader();
+		void UpdateCurrentLabelAndHeader();
 
 		void SetSaveButton(bool enabled);
 

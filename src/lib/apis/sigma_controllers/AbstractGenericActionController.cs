@@ -457,12 +457,12 @@ namespace Sigma.Controller
 
                     TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("protHasWiremapLog" + (ctr++).ToString());
 
-                    LengthUnit justForSpeedUpCode2 = mAbstractController.ModelMediatorFacade.ManagedSystemSetting.FetchData().LengthMetricUnit;
+                    LengthUnit lengthUnit = mAbstractController.ModelMediatorFacade.ManagedSystemSetting.FetchData().LengthMetricUnit;
 
                     this.mAbstractController.StrategyAutotestDataToGuiManager.ChangeStrategy(AutotestMenuStrategyE.WIREMAP);
 
                     TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("protHasWiremapLog" + (ctr++).ToString());
-                    this.mAbstractController.StrategyAutotestDataToGuiManager.WiremapBitmapManager.CreateBitMapAndAssignToMembers(sigmaTestResult, justForSpeedUpCode2);
+                    this.mAbstractController.StrategyAutotestDataToGuiManager.WiremapBitmapManager.CreateBitMapAndAssignToMembers(sigmaTestResult, lengthUnit);
                     TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("protHasWiremapLog" + (ctr++).ToString());
                     this.mAbstractController.ModelMediatorFacade.StateMachineController.SetCurrentState(UIStates.UISTATE_WIREMAP);
                 }
@@ -504,18 +504,18 @@ namespace Sigma.Controller
 
             public void PerformAutoTest()
             {
-                ABaseControllerOps viewOps;
+                ABaseControllerOps controllerOps;
                 
                 int ctr = 0;
 
-                viewOps = mAbstractController.ControllerOps;
+                controllerOps = mAbstractController.ControllerOps;
 
-                if (!viewOps.IsControllerReady())
+                if (!controllerOps.IsControllerReady())
                     return;
 
                 TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("PerformAutoTest " + (ctr++).ToString());
 
-                viewOps.SetControllerReadyState(false);
+                controllerOps.SetControllerReadyState(false);
                 mAbstractController.ModelMediatorFacade.DalrovoFacade.Common.DeviceState = DeviceState.Autotest;
 
                 TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("PerformAutoTest " + (ctr++).ToString());
@@ -565,7 +565,7 @@ namespace Sigma.Controller
                 }
 
                 this.AutoTestInitiatorVar = AutoTestInitiator.UnKnown;
-                viewOps.SetBusyAtAutoTestFlag(true);
+                controllerOps.SetBusyAtAutoTestFlag(true);
                 mAbstractController.ModelMediatorFacade.DalrovoFacade.Common.SetTalksetState(false);
                 DebuggerFactory.DefaultDebugger.WriteLine("AutoTest Started");
                 this.mAbstractController.ModelMediatorFacade.StateMachineController.SetCurrentState(UIStates.UISTATE_AUTOTESTING, true);
@@ -673,20 +673,20 @@ namespace Sigma.Controller
 
             public override SigmaTestResult PrepareAndGetSigmaTestResultFromTestResults(TestType test_type)
             {
-                int justForSpeedUpCode = 100;
-                TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside PrepareAndGetSigmaTestResultFromTestResults" + (justForSpeedUpCode++).ToString());
+                int ctr = 100;
+                TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside PrepareAndGetSigmaTestResultFromTestResults" + (ctr++).ToString());
                 IDeepClone cloner = IDeepClonerFactory.GetDefaultDeepCloner();
                 ConsolidatedSettings cse = this.mAbstractController.ModelMediatorFacade.ManagedTestSetting.FetchData();
                 AutoTestInfoCommonManaged autoTestInfoManaged = AutoTestInfoCommonManaged.GetEmptyContainer();
                 ProjectSettingsData ps = this.mAbstractController.ModelMediatorFacade.ProjectSettings.FetchData();
-                TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside PrepareAndGetSigmaTestResultFromTestResults" + (justForSpeedUpCode++).ToString());
+                TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside PrepareAndGetSigmaTestResultFromTestResults" + (ctr++).ToString());
                 String pairComb;
 
                 this.mAbstractController.ModelMediatorFacade.TestViewMind.TestType = test_type;
                 pairComb = cse.TestSettingsCu.cableDbData.PairComb;
 
                 autoTestInfoManaged.testType = TestType.NE;
-                TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside PrepareAndGetSigmaTestResultFromTestResults" + (justForSpeedUpCode++).ToString());
+                TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside PrepareAndGetSigmaTestResultFromTestResults" + (ctr++).ToString());
                 if (this.mAbstractController.mIsLocal)
                 {
                     autoTestInfoManaged.CableLabel = this.mAbstractController.ModelMediatorFacade.LabelManagerController.GetCurrentTrimmedLabel();
@@ -707,7 +707,7 @@ namespace Sigma.Controller
                 {
                     autoTestInfoManaged.CableLabel = this.mAbstractController.ModelMediatorFacade.ManagedTestSetting.FetchData().AutoTestInfoManaged.CableLabel;
                 }
-                TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside PrepareAndGetSigmaTestResultFromTestResults" + (justForSpeedUpCode++).ToString());
+                TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside PrepareAndGetSigmaTestResultFromTestResults" + (ctr++).ToString());
                 autoTestInfoManaged.siteData = ps.SiteData;
                 autoTestInfoManaged.chOperator = ps.Operator;
                 autoTestInfoManaged.limitDbData = cse.TestSettingsCu.limitDbData;
@@ -725,15 +725,15 @@ namespace Sigma.Controller
                 autoTestInfoManaged.dualDeviceInfoManaged = result.cuTestResultFullManaged.Dual_Device_Info;
                 result.autotestInfoCommonManaged = cloner.DeepClone<AutoTestInfoCommonManaged>(autoTestInfoManaged);
 
-                TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside PrepareAndGetSigmaTestResultFromTestResults" + (justForSpeedUpCode++).ToString());
+                TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside PrepareAndGetSigmaTestResultFromTestResults" + (ctr++).ToString());
                 SigmaTestResultUtilityCopper.UpdateCopperRulesFromAutoTest(result);
                 if (mAbstractController.mIsLocal)
                 {
                     mAbstractController.ModelMediatorFacade.LocatorViewMind.LocatorPeakFromData(result);
                 }
-                TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside PrepareAndGetSigmaTestResultFromTestResults" + (justForSpeedUpCode++).ToString());
+                TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside PrepareAndGetSigmaTestResultFromTestResults" + (ctr++).ToString());
                 this.mAbstractController.ModelMediatorFacade.TestResultsContainer.SetTestResult(TestResultContainerOriginE.Local, result);
-                TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside PrepareAndGetSigmaTestResultFromTestResults" + (justForSpeedUpCode++).ToString());
+                TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside PrepareAndGetSigmaTestResultFromTestResults" + (ctr++).ToString());
 
                 return result;
             }
@@ -1969,7 +1969,7 @@ namespace Sigma.Controller
                                 }
                                 SigmaTestResult sigmaTestResultNE = mIStrategyAutotestDataToGuiManager.IStrategyAutotestDataToGui.GetSigmaTestResult();
                                 sigmaTestResultNE.autotestInfoCommonManaged.CableLabel = work;
-                                this.mIAutotestCommonSaving.UpdateCurrentlabelandheader();
+                                this.mIAutotestCommonSaving.UpdateCurrentLabelAndHeader();
                                 setAutotestHeaders(work);
                                 this.mIDatabaseControllerOps.PerformDatabaseResultSaving(sigmaTestResultNE);
                                 this.setResultToSavedAndCloseKeyboardAndSetAllAutotestButtonSaveToFalse();
@@ -2019,7 +2019,7 @@ namespace Sigma.Controller
                             this.ModelMediatorFacade.SigmaMessageBox.CloseAsync();
                             SigmaTestResult sigmaTestResultNE = mIStrategyAutotestDataToGuiManager.IStrategyAutotestDataToGui.GetSigmaTestResult();
                             sigmaTestResultNE.autotestInfoCommonManaged.CableLabel = work;
-                            this.mIAutotestCommonSaving.UpdateCurrentlabelandheader();
+                            this.mIAutotestCommonSaving.UpdateCurrentLabelAndHeader();
                             setAutotestHeaders(work);
                             this.mIDatabaseControllerOps.PerformDatabaseResultSaving(sigmaTestResultNE);
                             setResultToSavedAndCloseKeyboardAndSetAllAutotestButtonSaveToFalse();
@@ -2097,7 +2097,7 @@ namespace Sigma.Controller
             {
                 if (mSigmaModelMediatorFacade.Db != null)
                 {
-                    mSigmaModelMediatorFacade.Db.closeAndDiposeDbConnection();
+                    mSigmaModelMediatorFacade.Db.closeAndDisposeDbConnection();
                 }
                 ((IDisposable)this.ModelMediatorFacade.AudioController).Dispose();
                 ModelMediatorFacade.DalrovoFacade.Common.StopEventThread();

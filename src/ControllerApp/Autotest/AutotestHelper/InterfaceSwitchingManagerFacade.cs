@@ -46,20 +46,20 @@ namespace Sigma.Controller
 			case TestTypeGroup.Copper:
 				mAbstractActionController.AutotestDisplayResults = new AutotestDisplayResultsCopperV1 ();
 				mAbstractActionController.AutoTestDataDisplayOps = new AutoTestDataDisplayCopperOpsV1 (mAbstractActionController);
-				var g = new AbstractGenericActionController.CopperAutotestControllerOps (mAbstractActionController);
+				var copperOps = new AbstractGenericActionController.CopperAutotestControllerOps (mAbstractActionController);
 
-				mAbstractActionController.AutoTestOps = g;
-				mAbstractActionController.AutotestTimeoutController = g; 
+				mAbstractActionController.AutoTestOps = copperOps;
+				mAbstractActionController.AutotestTimeoutController = copperOps; 
 
 				break;
 
 			case TestTypeGroup.Fiber:			
 				mAbstractActionController.AutotestDisplayResults = new AutotestDisplayResultsFiberV1 ();
 				mAbstractActionController.AutoTestDataDisplayOps = new AutoTestDataDisplayOpsFiberV1 (mAbstractActionController);
-				var h = new AbstractGenericActionController.FiberAutotestControllerOps (mAbstractActionController);
+				var fiberOps = new AbstractGenericActionController.FiberAutotestControllerOps (mAbstractActionController);
 
-				mAbstractActionController.AutoTestOps = h;
-				mAbstractActionController.AutotestTimeoutController = h;
+				mAbstractActionController.AutoTestOps = fiberOps;
+				mAbstractActionController.AutotestTimeoutController = fiberOps;
 
 				if (mAbstractActionController.ModelMediatorFacade.DalrovoFacade != null) {
 					mAbstractActionController.ModelMediatorFacade.DalrovoFacade.Common = new FiberWareFx ();
@@ -69,10 +69,10 @@ namespace Sigma.Controller
 			case TestTypeGroup.MPO:
 				mAbstractActionController.AutotestDisplayResults = new AutotestDisplayResultsMPOV1 ();
 				mAbstractActionController.AutoTestDataDisplayOps = new AutoTestDataDisplayOpsMPOV1 (mAbstractActionController);
-				var i = new AbstractGenericActionController.MPOAutotestControllerOps (mAbstractActionController);
+				var mpoOps = new AbstractGenericActionController.MPOAutotestControllerOps (mAbstractActionController);
 
-				mAbstractActionController.AutoTestOps = i;
-				mAbstractActionController.AutotestTimeoutController = i;
+				mAbstractActionController.AutoTestOps = mpoOps;
+				mAbstractActionController.AutotestTimeoutController = mpoOps;
 
 				if (mAbstractActionController.ModelMediatorFacade.DalrovoFacade != null) {
 					mAbstractActionController.ModelMediatorFacade.DalrovoFacade.Common = new FiberWareMPO ();
