@@ -24,18 +24,17 @@ namespace Sigma.Controller
 		public void ChangeBehaviorAndPrepareViewAndProcessTestResult(AutoTestUiMindData uiMindData, bool processautotestresultview) 
 		{
 			var b = 0;
-			(TimePerfLoggerFactory.DefaultPerformanceLogger).LogTime("inside ChangeBehaviorAndPrepareViewAndProcessTestResult " + b++);
+			TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside ChangeBehaviorAndPrepareViewAndProcessTestResult " + b++);
 			var s = uiMindData.strategy;
 			DeviceState deviceState = mAbstractController.ModelMediatorFacade.DalrovoFacade.Common.DeviceState;	
 
-			var isLocal = this.protIsUnitLocal();
-			(TimePerfLoggerFactory.DefaultPerformanceLogger).LogTime("inside ChangeBehaviorAndPrepareViewAndProcessTestResult " + b++);
+			TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside ChangeBehaviorAndPrepareViewAndProcessTestResult " + b++);
 
 			var isV1GenTwo = deviceState == DeviceState.v1GenTwo;
 			var isTcOrSc1 = deviceState == DeviceState.Sc1Tc;
 
 			mAbstractController.StrategyAutotestDataToGuiManager.ChangeStrategy(s);			
-			(TimePerfLoggerFactory.DefaultPerformanceLogger).LogTime("inside ChangeBehaviorAndPrepareViewAndProcessTestResult " + b++);
+			TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside ChangeBehaviorAndPrepareViewAndProcessTestResult " + b++);
 
 			mAbstractController.AutotestDisplayResults.autoTestUiMindData = uiMindData;	
 		
@@ -43,9 +42,9 @@ namespace Sigma.Controller
 			{
 				if (processautotestresultview) 
 				{
-					(TimePerfLoggerFactory.DefaultPerformanceLogger).LogTime("inside if processautotestresultview " + b++);
+					TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside if processautotestresultview " + b++);
 					protProcessAutotestResultView();
-					(TimePerfLoggerFactory.DefaultPerformanceLogger).LogTime("inside if processautotestresultview " + b++);
+					TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside if processautotestresultview " + b++);
 				}
 			}
 		}
@@ -71,17 +70,16 @@ namespace Sigma.Controller
 			var settings = mAbstractController.ModelMediatorFacade.ManagedTestSetting.FetchData();
 			var deviceState = mAbstractController.ModelMediatorFacade.DalrovoFacade.Common.DeviceState;
 
-			(TimePerfLoggerFactory.DefaultPerformanceLogger).LogTime("inside UnmanagedTestResultToManagedTestResults" + i++);
-			var isLocal = this.protIsUnitLocal();
+			TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside UnmanagedTestResultToManagedTestResults" + i++);
 			var isV1GenTwo = deviceState == DeviceState.v1GenTwo;
 			var lmu = mAbstractController.ModelMediatorFacade.ManagedSystemSetting.FetchData().LengthMetricUnit;
 			SigmaTestResult mgdSgmResult = mAbstractController.StrategyAutotestDataToGuiManager.IStrategyAutotestDataToGui.GetSigmaTestResult();
 
-			(TimePerfLoggerFactory.DefaultPerformanceLogger).LogTime("inside UnmanagedTestResultToManagedTestResults" + i++);
+			TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside UnmanagedTestResultToManagedTestResults" + i++);
 			mAbstractController.StrategyAutotestDataToGuiManager.WiremapBitmapManager.CreateBitMapAndAssignToMembers(mgdSgmResult, lmu);
-			(TimePerfLoggerFactory.DefaultPerformanceLogger).LogTime("inside UnmanagedTestResultToManagedTestResults" + i++);
+			TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside UnmanagedTestResultToManagedTestResults" + i++);
 			mAbstractController.AutotestDisplayResults.CreateKeyPairListMargins(mgdSgmResult, true, true, SigmaTestResultUtility.getRulesFromSigmaTestResult(mgdSgmResult));
-			(TimePerfLoggerFactory.DefaultPerformanceLogger).LogTime("inside UnmanagedTestResultToManagedTestResults" + i++);
+			TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("inside UnmanagedTestResultToManagedTestResults" + i++);
 								
 			if (isV1GenTwo) {
 				if (settings.TestSettingsCu.SingleEndedTestEnabled == false) {					
@@ -109,11 +107,11 @@ namespace Sigma.Controller
 			var isFileBasedLabeling = mAbstractController.ModelMediatorFacade.LabelSettingData.FetchData().IsFileBasedLabeling();
 			mAbstractController.AutotestDisplayResults.CreateKeyPairListMargins(mgdSgmResult, true, true, null);
 
-			if (( ((int)mgdSgmResult.fxTestResultFullManaged.fiber_test_result_summary.fiberTestParameters) & 0x01) != 0 &&
+			if ((mgdSgmResult.fxTestResultFullManaged.fiber_test_result_summary.fiberTestParameters & 0x01) != 0 &&
 
 				mgdSgmResult.fxTestResultFullManaged.fiber_test_result_configuration.updatedFiberLimit.linkValidationActive == 0) 
 			{
-				Sigma.Model.Utilities.DebuggerFactory.DefaultDebugger.WriteLine("UIStates.Autotest_FiberNetworkLimit");
+				DebuggerFactory.DefaultDebugger.WriteLine("UIStates.Autotest_FiberNetworkLimit");
 
 				if (mAbstractController.ModelMediatorFacade.UnitInfo.IsLocal())					
 				{
@@ -129,11 +127,11 @@ namespace Sigma.Controller
 					mAbstractController.ModelMediatorFacade.SigmaMessageBox.CloseAsync (5000);
 				}
 			} else {
-				Sigma.Model.Utilities.DebuggerFactory.DefaultDebugger.WriteLine("UIStates.TouchLens_Autotest");
+				DebuggerFactory.DefaultDebugger.WriteLine("UIStates.TouchLens_Autotest");
 				mAbstractController.ModelMediatorFacade.StateMachineController.SetCurrentState(UIStates.TouchLens_Summary, false);
 			}
 
-			Sigma.Model.Utilities.DebuggerFactory.DefaultDebugger.WriteLine("fiberTestParameters " + mgdSgmResult.fxTestResultFullManaged.fiber_test_result_summary.fiberTestParameters);
+			DebuggerFactory.DefaultDebugger.WriteLine("fiberTestParameters " + mgdSgmResult.fxTestResultFullManaged.fiber_test_result_summary.fiberTestParameters);
 		}
 
 		public override UIStates GetUiStateForData(SigmaTestResult sigmaTestRes) 

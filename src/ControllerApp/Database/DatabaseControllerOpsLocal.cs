@@ -44,13 +44,12 @@ namespace Sigma.Controller
 
 		ErrorCodeDB locPerformDatabaseResultSaving(SigmaTestResult testResult)
 		{						
-			var sigmaTestResult = testResult;
 			ErrorCodeDB dbErrCode = ErrorCodeDB.NotFound;
 			if (! mAbstractController.AutoTestOps.AutoTestOpsStatus.ResultSaved)
 			{					
 				mAbstractController.ModelMediatorFacade.SigmaComms.SetReceiveStatus (false);						
 				
-				dbErrCode = saveDatabase (sigmaTestResult);
+				dbErrCode = saveDatabase (testResult);
 				
 				mAbstractController.ModelMediatorFacade.SigmaComms.SetReceiveStatus (true);
 				if (dbErrCode == ErrorCodeDB.OK)
@@ -78,9 +77,8 @@ namespace Sigma.Controller
 						return ErrorCodeDB.NotFound;
 					}
 
-					var testRes = (SigmaTestResult)data;
 					var uname = Guid.NewGuid();			
-					var uniqueness = "_" + uname.ToString().Split(('-'))[4];
+					var uniqueness = "_" + uname.ToString().Split('-')[4];
 
 					var uniqueTestID = System.DateTime.Now.ToString("yyyyMMdd_HHmmss") + uniqueness;
 					var label = StringHelper.SafeTrimmer(data.autotestInfoCommonManaged.CableLabel);
@@ -95,25 +93,25 @@ namespace Sigma.Controller
 
 					switch (s) {
 					case TestType.Copper:
-						retCode = mAbstractController.ModelMediatorFacade.Db.insertCopperResult (testRes, uniqueTestID);
-						resultTypeOverAll = testRes.cuTestResultFullManaged.SummaryResults.ResultOverAll;													
+						retCode = mAbstractController.ModelMediatorFacade.Db.insertCopperResult (data, uniqueTestID);
+						resultTypeOverAll = data.cuTestResultFullManaged.SummaryResults.ResultOverAll;													
 						break;
 
 					case TestType.fxMultimode:
 					case TestType.fxSinglemode:
 					case TestType.fxSinglemodeAPC:
-					   	retCode = mAbstractController.ModelMediatorFacade.Db.insertFiberResult (testRes, uniqueTestID);
-						resultTypeOverAll = testRes.fxTestResultFullManaged.fiber_test_result_summary.overallResult;
+					   	retCode = mAbstractController.ModelMediatorFacade.Db.insertFiberResult (data, uniqueTestID);
+						resultTypeOverAll = data.fxTestResultFullManaged.fiber_test_result_summary.overallResult;
 						break;
 
 					case TestType.InspectionProbe:
-						retCode = mAbstractController.ModelMediatorFacade.Db.insertInspectionProbeResult (testRes, uniqueTestID);
-						resultTypeOverAll = testRes.ipTestResultFullManaged.overallResult;
+						retCode = mAbstractController.ModelMediatorFacade.Db.insertInspectionProbeResult (data, uniqueTestID);
+						resultTypeOverAll = data.ipTestResultFullManaged.overallResult;
 						break;
 
 					case TestType.MPO:
-						retCode = mAbstractController.ModelMediatorFacade.Db.insertMPOResult (testRes, uniqueTestID);
-						resultTypeOverAll = testRes.mpoTestResultFullManaged.overallResult;
+						retCode = mAbstractController.ModelMediatorFacade.Db.insertMPOResult (data, uniqueTestID);
+						resultTypeOverAll = data.mpoTestResultFullManaged.overallResult;
 						break;
 					}
 

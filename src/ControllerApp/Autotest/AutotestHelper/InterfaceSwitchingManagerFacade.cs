@@ -92,12 +92,12 @@ namespace Sigma.Controller
 			}
 		}
 
-		public bool CanSwitchBasedFromUnitInfoBootupType (Sigma.Model.Data.UnitInfoOnBootUp b, Sigma.Model.Data.TestType currTestType)
+		public bool CanSwitchBasedFromUnitInfoBootupType (UnitInfoOnBootUp b, TestType currTestType)
 		{
 			return DisplaySwitcherViewMind.CanSwitchBasedFromUnitInfoBootupType (b, currTestType);
 		}
 
-		public string GetStringBasedFromUnitInfoAndSelectedTestType  (Sigma.Model.Data.UnitInfoOnBootUp b, Sigma.Model.Data.TestType currTestType)
+		public string GetStringBasedFromUnitInfoAndSelectedTestType  (UnitInfoOnBootUp b, TestType currTestType)
 		{
 			return DisplaySwitcherViewMind.GetStringBasedFromUnitInfoAndSelectedTestType (mAbstractActionController.ModelMediatorFacade.LanguageMgrController, b, currTestType);
 		}

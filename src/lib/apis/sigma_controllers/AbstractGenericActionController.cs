@@ -371,9 +371,8 @@ namespace Sigma.Controller
             public void AutoTest_CompletedActOnEvent()
             {
                 int ctr = 0;
-                Boolean bIsLocal = mAbstractController.mIsLocal;
                 SigmaTestResult sigmaTestResult = null;
-                Boolean bTestIsCopper = (mAbstractController.ModelMediatorFacade.UnitInfo.UnitTypeOnBootUp == UnitInfoOnBootUp.Copper) ? true : false;
+                Boolean bTestIsCopper = (mAbstractController.ModelMediatorFacade.UnitInfo.UnitTypeOnBootUp == UnitInfoOnBootUp.Copper);
                 TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("AutoTest_CompletedActOnEvent start");
                 if (bTestIsCopper)
                 {
@@ -393,8 +392,6 @@ namespace Sigma.Controller
                 TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("AutoTest_CompletedActOnEvent end");
                 this.mAbstractController.AutoTestOps.SetResultToUnSaved();
 
-                SigmaTestResult t = sigmaTestResult;
-
                 TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("AutoTest_CompletedActOnEvent " + (ctr++).ToString());
 
                 this.mAbstractController.LabelingValidation = LabelingValidationFactory.GetLabelingValidation(
@@ -405,7 +402,7 @@ namespace Sigma.Controller
                 DebuggerFactory.DefaultDebugger.WriteLine(
                     this.mAbstractController.ModelMediatorFacade.TestViewMind.TestType.ToString());
 
-                AutoTestUiMindData mind = this.mAbstractController.LabelingValidation.GetValidationAfterAutotest(t);
+                AutoTestUiMindData mind = this.mAbstractController.LabelingValidation.GetValidationAfterAutotest(sigmaTestResult);
 
                 TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("AutoTest_CompletedActOnEvent " + (ctr++).ToString());
 
@@ -469,8 +466,7 @@ namespace Sigma.Controller
                 else if (mind.shouldgoToSummaryResult)
                 {
                     DebuggerFactory.DefaultDebugger.WriteLine("Go To Summary Result");
-                    AutoTestUiMindData summaryDataToSent = mind;
-                    summaryDataToSent.strategy = AutotestMenuStrategyE.SUMMARY_PAGE;
+                    mind.strategy = AutotestMenuStrategyE.SUMMARY_PAGE;
                     TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("mind.shouldgoToSummaryResultLog" + (ctr++).ToString());
                     mAbstractController.AutotestCommonSaving.Initialize();
                     mAbstractController.AutoTestDataDisplayOps.ChangeBehaviorAndPrepareViewAndProcessTestResult(mind, true);
@@ -493,7 +489,7 @@ namespace Sigma.Controller
                 this.mAbstractController.ControllerOps.SetControllerReadyState(true);
                 this.mAbstractController.ModelMediatorFacade.DalrovoFacade.Common.DeviceState = DeviceState.NoneSelected;
                 TimePerfLoggerFactory.DefaultPerformanceLogger.LogTime("AutoTest_CompletedActOnEvent" + (ctr++).ToString());
-                ThreadPoolHelper.StaticStart((DelegateVoidReturnVoidParam)closeMessageBoxWithDelay);
+                ThreadPoolHelper.StaticStart(closeMessageBoxWithDelay);
             }
 
             private void closeMessageBoxWithDelay()
@@ -569,7 +565,6 @@ namespace Sigma.Controller
                 mAbstractController.ModelMediatorFacade.DalrovoFacade.Common.SetTalksetState(false);
                 DebuggerFactory.DefaultDebugger.WriteLine("AutoTest Started");
                 this.mAbstractController.ModelMediatorFacade.StateMachineController.SetCurrentState(UIStates.UISTATE_AUTOTESTING, true);
-                return ;
             }
 
             protected void protCommonProcedureOnSetRefCompleted(bool runSetTalksetState)
@@ -1297,8 +1292,7 @@ namespace Sigma.Controller
                 autoTestInfoManaged.cableDbData = CableDbData.GetContainer();
                 autoTestInfoManaged.cableDbData.Name = tsdm.cable.Name;
                 autoTestInfoManaged.cableDbData.Manufacturer = tsdm.cable.Manufacturer;
-                autoTestInfoManaged.cableDbData.CableType = (tsdm.cable.CableType == MPOCableType.MultiMode) ? 
-                    CableConnectorType.MPO : CableConnectorType.MPO;
+                autoTestInfoManaged.cableDbData.CableType = CableConnectorType.MPO;
                 TestLimitGrade g = TestLimitGrade.PassFailLimits;
                 switch (tsdm.cable.PerformanceGrade)
                 {
@@ -1960,8 +1954,7 @@ namespace Sigma.Controller
                                 String work = null;
                                 if (isFileBased)
                                 {
-                                    String q = this.ModelMediatorFacade.LabelManagerController.GetCurrentTrimmedLabel();
-                                    work = q;
+                                    work = this.ModelMediatorFacade.LabelManagerController.GetCurrentTrimmedLabel();
                                 }
                                 else
                                 {
