@@ -124,7 +124,7 @@ namespace Sigma.Controller
 						mAbstractController.ModelMediatorFacade.SigmaMessageBox.ShowModalMode(mAbstractController.ModelMediatorFacade.LanguageMgrController.GetString(LanguageKey.SCREEN_AUTOTEST_MENU_FINISH_JOB_MSG));
 					}
 
-					mAbstractController.ModelMediatorFacade.SigmaMessageBox.CloseAsync (5000);
+					mAbstractController.ModelMediatorFacade.SigmaMessageBox.CloseAsync (AbstractGenericActionController.CLOSE_ASYNC_DELAY);
 				}
 			} else {
 				DebuggerFactory.DefaultDebugger.WriteLine("UIStates.TouchLens_Autotest");

@@ -1618,7 +1618,7 @@ namespace Sigma.Controller
         private IAutotestCommonSaving mIAutotestCommonSaving;
         private volatile Boolean inProgressabortCurrentAutoTestDueToError = false;
         private object objlockSigmaRxMsg = new Object();
-        private const Int32 CLOSE_ASYNC_DELAY = 5000;
+        public const Int32 CLOSE_ASYNC_DELAY = 5000;
         private InterLocker interlockerShutdown = new InterLocker();
 
         public AbstractGenericActionController.Facade mFacade;
