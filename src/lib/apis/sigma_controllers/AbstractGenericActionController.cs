@@ -2092,7 +2092,7 @@ namespace Sigma.Controller
                 {
                     mSigmaModelMediatorFacade.Db.closeAndDisposeDbConnection();
                 }
-                ((IDisposable)this.ModelMediatorFacade.AudioController).Dispose();
+                this.ModelMediatorFacade.AudioController.Dispose();
                 ModelMediatorFacade.DalrovoFacade.Common.StopEventThread();
                 ModelMediatorFacade.DalrovoFacade.Common.ExitTest();
                 mIViewMasterView.Exit();
